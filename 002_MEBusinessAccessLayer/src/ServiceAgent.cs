@@ -9,8 +9,9 @@ namespace ME.BusinessAccessLayer
 {
     class ServiceAgent
     {
-        static string URL4 = "http://203.0.113.10:8141/";
-        static string URL6 = "http://[2001:db8::c0b]:8141/";
+        // The setting ME_SERVICE_URL, when set, points both addresses at that service.
+        static string URL4 = Environment.GetEnvironmentVariable("ME_SERVICE_URL") ?? "http://203.0.113.10:8141/";
+        static string URL6 = Environment.GetEnvironmentVariable("ME_SERVICE_URL") ?? "http://[2001:db8::c0b]:8141/";
         public static async Task<string> ExecuteGetService(string tokenValue, string serviceUrl)
         {
             string hitUri = string.Empty;

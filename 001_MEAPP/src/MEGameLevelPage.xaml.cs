@@ -1,5 +1,3 @@
-using ME.BAL;
-using ME.BAL.Services;
 using Plugin.Connectivity;
 using Rg.Plugins.Popup.Services;
 using System;

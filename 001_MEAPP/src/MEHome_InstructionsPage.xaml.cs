@@ -1,6 +1,5 @@
 using ME.APP.Helper;
 using ME.APP.Model;
-using ME.APP.WordsDataBins;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Plugin.InAppBilling;

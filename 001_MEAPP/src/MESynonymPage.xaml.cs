@@ -453,12 +453,12 @@ namespace ME.APP
             await Navigation.PushAsync(new MEUserProfile());
         }
 
-        private void Points_Clicked()
+        private void Points_Clicked(object sender, EventArgs e)
         {
             Navigation.PushAsync(new PointsPage());
         }
 
-        private async void Settings_Clicked()
+        private async void Settings_Clicked(object sender, EventArgs e)
         {
             var userResponse = await DisplayAlert("", "Changing level will loose word complete sequence, will you continue game", "Level settings", "Continue");
             if (userResponse)

@@ -1,0 +1,7 @@
+namespace ME.APP.Model
+{
+    public class ProverbModel
+    {
+        public string Proverb { get; set; }
+    }
+}

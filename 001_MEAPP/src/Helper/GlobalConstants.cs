@@ -6,10 +6,10 @@ namespace ME.APP.Helper
         public const string AppName = "MathAndEnglish";
 
         // Google sign-in: the client ids are the app's own and stay placeholders here.
-        public const string iOSClientId = "YOUR_IOS_GOOGLE_CLIENT_ID";
-        public const string iOSRedirectUrl = "com.googleusercontent.apps.YOUR_IOS_GOOGLE_CLIENT_ID:/oauth2redirect";
-        public const string AndroidClientId = "YOUR_ANDROID_GOOGLE_CLIENT_ID";
-        public const string AndroidRedirectUrl = "com.googleusercontent.apps.YOUR_ANDROID_GOOGLE_CLIENT_ID:/oauth2redirect";
+        public const string iOSClientId = "your-ios-client-id.apps.googleusercontent.com";
+        public const string iOSRedirectUrl = "com.googleusercontent.apps.your-ios-client-id:/oauth2redirect";
+        public const string AndroidClientId = "your-android-client-id.apps.googleusercontent.com";
+        public const string AndroidRedirectUrl = "com.googleusercontent.apps.your-android-client-id:/oauth2redirect";
         public const string Scope = "https://www.googleapis.com/auth/userinfo.email";
         public const string AuthorizeUrl = "https://accounts.google.com/o/oauth2/auth";
         public const string AccessTokenUrl = "https://www.googleapis.com/oauth2/v4/token";

@@ -8,19 +8,19 @@ namespace ME.Tests
     [Collection("server")]
     public class ServerTests
     {
-        const string Password = "Passw0rd!";
+        internal const string Password = "Passw0rd!";
 
-        static string NewEmail() => $"t{Guid.NewGuid():N}@test.com";
-        static JsonNode J(string reply) => JsonNode.Parse(reply);
+        internal static string NewEmail() => $"t{Guid.NewGuid():N}@test.com";
+        internal static JsonNode J(string reply) => JsonNode.Parse(reply);
 
-        static async Task<string> SignUp(string mobile = "5550100")
+        internal static async Task<string> SignUp(string mobile = "5550100")
         {
             string email = NewEmail();
             Assert.Equal("\"User Profile Created Successfully\"", await AuthenticationBAL.SignUpUser(email, mobile, Password));
             return email;
         }
 
-        static async Task<string> Token(string email, string password = Password) =>
+        internal static async Task<string> Token(string email, string password = Password) =>
             (string)J(await AuthenticationBAL.GetToken(email, password))["access_token"];
 
         // ---- (a) the BAL calls that no screen makes ----

@@ -27,20 +27,6 @@ namespace ME.Host
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (IsMainThread)
-            {
-                d(state);
-                return;
-            }
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(_ => { try { d(state); } finally { done.Set(); } }, null);
-                done.Wait();
-            }
-        }
-
         public override void OperationStarted() => Interlocked.Increment(ref operations);
 
         public override void OperationCompleted() => Interlocked.Decrement(ref operations);

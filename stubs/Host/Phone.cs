@@ -271,7 +271,7 @@ namespace ME.Host
             var text = new StringBuilder(notes.ToString());
             notes.Clear();
             Page page = ShownPage;
-            string title = string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title;
+            string title = Title(page);
             if (page != Leaf(TopPage))
                 title += " (popup over " + Title(Leaf(TopPage)) + ")";
             text.AppendLine("== " + title + " ==");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using Plugin.Connectivity;
 using ME.BusinessAccessLayer;
@@ -62,7 +63,7 @@ namespace ME.BusinessAccessLayer
 
         public static async Task<string> GetUserProfile(string token, string email)
         {
-            string serviceUrl = "api/Account/GetUserProfile?email=" + email;
+            string serviceUrl = "api/Account/GetUserProfile?email=" + WebUtility.UrlEncode(email);
             var result = await ServiceAgent.ExecuteGetService(token, serviceUrl);
             if (!result.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
             {

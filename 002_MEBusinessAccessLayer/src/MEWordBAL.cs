@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
@@ -9,7 +10,7 @@ namespace ME.BusinessAccessLayer
     {
         public static async Task<string> GetRandomWord(string token, string level, string email)
         {
-            string serviceUrl = "api/MEWords/GetRandomWordWithLevelAndUser?level=" + level + "&email=" + email;
+            string serviceUrl = "api/MEWords/GetRandomWordWithLevelAndUser?level=" + level + "&email=" + WebUtility.UrlEncode(email);
             var result = await ServiceAgent.ExecuteGetService(token, serviceUrl);
             if (!result.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
             {
@@ -42,7 +43,7 @@ namespace ME.BusinessAccessLayer
 
         public static async Task<string> UpdateWordStatus(string token, string email, string wordID)
         {
-            string serviceUrl = "api/MEWords/UpdateUserWordCompleteStatus?email=" + email + "&wordID=" + wordID;
+            string serviceUrl = "api/MEWords/UpdateUserWordCompleteStatus?email=" + WebUtility.UrlEncode(email) + "&wordID=" + wordID;
             var result = await ServiceAgent.ExecuteGetService(token, serviceUrl);
             if (!result.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
             {
@@ -53,7 +54,7 @@ namespace ME.BusinessAccessLayer
 
         public static async Task<string> GetGamePoints(string email)
         {
-            string serviceUrl = "api/MEWords/GetUserAllPoints?email=" + email;
+            string serviceUrl = "api/MEWords/GetUserAllPoints?email=" + WebUtility.UrlEncode(email);
             var result = await ServiceAgent.ExecuteGetService("", serviceUrl);
             if (!result.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
             {

@@ -72,11 +72,11 @@ namespace ME.BusinessAccessLayer
 
                     var content = new FormUrlEncodedContent(contentKeyValuePair);
                     strReceiveResponse =
-                        await httpClient.PostAsync(serviceUrl, content).Result.Content.ReadAsStringAsync();
+                        await (await httpClient.PostAsync(serviceUrl, content)).Content.ReadAsStringAsync();
                 }
                 return strReceiveResponse;
             }
-            catch (TimeoutException ex)
+            catch (TaskCanceledException ex)
             {
                 return "Plese try again";
             }
@@ -104,11 +104,11 @@ namespace ME.BusinessAccessLayer
 
                     var content = new FormUrlEncodedContent(contentKeyValuePair);
                     strReceiveResponse =
-                        await httpClient.PutAsync(serviceUrl, content).Result.Content.ReadAsStringAsync();
+                        await (await httpClient.PutAsync(serviceUrl, content)).Content.ReadAsStringAsync();
                 }
                 return strReceiveResponse;
             }
-            catch (TimeoutException ex)
+            catch (TaskCanceledException ex)
             {
                 return "Plese try again";
             }
@@ -132,11 +132,11 @@ namespace ME.BusinessAccessLayer
                     httpClient.BaseAddress = new Uri(hitUri);
                     var content = new FormUrlEncodedContent(contentKeyValuePair);
                     strReceiveResponse =
-                        await httpClient.PostAsync(serviceUrl, content).Result.Content.ReadAsStringAsync();
+                        await (await httpClient.PostAsync(serviceUrl, content)).Content.ReadAsStringAsync();
                 }
                 return strReceiveResponse;
             }
-            catch (TimeoutException ex)
+            catch (TaskCanceledException ex)
             {
                 return "Plese try again";
             }

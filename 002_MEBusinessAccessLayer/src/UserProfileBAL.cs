@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
@@ -9,7 +10,7 @@ namespace ME.BusinessAccessLayer
     {
         public static async Task<string> GetUserProfile(string token, string email)
         {
-            string serviceUrl = "api/UserProfile/GetUserProfile?email=" + email;
+            string serviceUrl = "api/UserProfile/GetUserProfile?email=" + WebUtility.UrlEncode(email);
             var result = await ServiceAgent.ExecuteGetService("", serviceUrl);
             if (!result.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
             {
@@ -20,7 +21,7 @@ namespace ME.BusinessAccessLayer
 
         public static async Task<string> UpdateUserProfile(string email, string mobilenumber, string firstName, string lastName, string gender,string token)
         {
-            string serviceUrl = "api/UserProfile/UpdateProfile?email=" + email + "&firstName=" + firstName + "&lastName=" + lastName + "&gender=" + gender;
+            string serviceUrl = "api/UserProfile/UpdateProfile?email=" + WebUtility.UrlEncode(email) + "&firstName=" + WebUtility.UrlEncode(firstName) + "&lastName=" + WebUtility.UrlEncode(lastName) + "&gender=" + WebUtility.UrlEncode(gender);
             var result = await ServiceAgent.ExecuteGetService("", serviceUrl);
             if (!result.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
             {
@@ -77,7 +78,7 @@ namespace ME.BusinessAccessLayer
 
         public static async Task<string> GetUserGameShowProfile(string token, string email)
         {
-            string serviceUrl = "api/MEGameShow/GetGameShowUserProfile?email=" + email;
+            string serviceUrl = "api/MEGameShow/GetGameShowUserProfile?email=" + WebUtility.UrlEncode(email);
             var result = await ServiceAgent.ExecuteGetService("", serviceUrl);
             if (!result.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
             {

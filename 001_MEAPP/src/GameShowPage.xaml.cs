@@ -104,8 +104,7 @@ namespace ME.APP
                     // key; the call runs off the UI thread so the loading popup stays responsive.
                     string response = await Task.Run(() => UserProfileBAL.GetUserGameShowProfile("",email));
                     // Popup is removed before the response is inspected, so every branch below
-                    // runs without it. If the call throws, the outer catch shows the alert with
-                    // the popup still open.
+                    // runs without it. If the call throws, the outer catch removes it.
                     await PopupNavigation.PopAllAsync(true);
                     if (!string.IsNullOrEmpty(response))
                     {
@@ -151,6 +150,7 @@ namespace ME.APP
             catch (Exception e)
             {
                 _ = e;
+                await PopupNavigation.PopAllAsync(true);
                 await Application.Current.MainPage.DisplayAlert("", "Please try again", "OK");
             }
 

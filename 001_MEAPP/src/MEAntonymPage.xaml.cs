@@ -194,8 +194,8 @@ namespace ME.APP
         {
             try
             {
-                // AntonymsCorrectAnswer is compared by substring, so any part of it is accepted,
-                // e.g. "HOT" inside "HOT,WARM".
+                // AntonymsCorrectAnswer is a comma-separated list; the entry must be one of its
+                // antonyms, e.g. "HOT" from "HOT,WARM".
                 string chkWord = words.AntonymsCorrectAnswer.ToUpper();
                 if (btnCheck.Text == "Submit")
                 {
@@ -204,7 +204,7 @@ namespace ME.APP
                     {
                         DisplayAlert("", "Please enter any Antonym", "OK");
                     }
-                    else if (!chkWord.Contains(etSyn.Text.ToUpper().Trim()))
+                    else if (!chkWord.Split(',').Select(a => a.Trim()).Contains(etSyn.Text.ToUpper().Trim()))
                     {
                         DisplayAlert("", "Please enter correct Antonym", "OK");
                     }
@@ -359,7 +359,7 @@ namespace ME.APP
                                 ///update word answers with points
                                 await Task.Run(() => MEWordBAL.UpdateGameAntonymPoints(email, words.WordID.ToString(), words.WordLevel.ToString(), etSyn.Text.Trim().Length.ToString(), "true"));
                                 // The local total is written only after the server update returns,
-                                // so a failed update leaves the catch to reset Points to "0".
+                                // so a failed update leaves it as it was.
                                 App.Current.Properties["Points"] = (s + etSyn.Text.Length).ToString();
                                 // Next Round is unlocked only on this path, after the server
                                 // update succeeds.
@@ -368,9 +368,13 @@ namespace ME.APP
                                 await PopupNavigation.PopAllAsync(true);
 
                             }
-                            catch
+                            catch (Exception ex)
                             {
                                 await PopupNavigation.PopAllAsync(true);
+                                // A failed server update goes on to the outer catch, which tells the
+                                // player; only a stored value that is not a number is reset.
+                                if (!(ex is FormatException))
+                                    throw;
                                 App.Current.Properties["Points"] = "0";
                             }
                         }

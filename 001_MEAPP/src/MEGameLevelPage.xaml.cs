@@ -29,14 +29,14 @@ namespace ME.APP
         /// <summary>
         /// Expert is stored as "C", Competent as "B" and Novice as "A". Re-picking the current
         /// level skips the connectivity check and the restart, and only re-highlights the button
-        /// and closes.
+        /// and closes. Offline, another level is refused and the popup stays open.
         /// </summary>
         private async void OnExpertClicked(object sender, EventArgs e)
         {
             try
             {
-                // Offline, GameLevel keeps its old value, but the highlight below still moves to
-                // Expert and the popup still closes.
+                // Offline, GameLevel keeps its old value, and the popup stays open with the old
+                // level highlighted.
                 if (Helper.GlobalConstants.GameLevel != "C")
                 {
                     if (CrossConnectivity.Current.IsConnected)
@@ -52,13 +52,14 @@ namespace ME.APP
                     else
                     {
                         await Application.Current.MainPage.DisplayAlert("", "Please check your Internet Connectivity", "OK");
+                        return;
                     }
                 }
                 btnExpert.Image = "expert_active";
                 btnNovice.Image = "novice";
                 btnCompetent.Image = "competent";
-                // IsHome is cleared on every path, so the next pick made from this popup restarts
-                // the game even if it was opened from home.
+                // IsHome is cleared on every path that closes the popup here, so the next pick made
+                // from this popup restarts the game even if it was opened from home.
                 Helper.GlobalConstants.IsHome = false;
 
                 // PopAllAsync closes every open popup, not just this one.
@@ -88,6 +89,7 @@ namespace ME.APP
                     else
                     {
                         await Application.Current.MainPage.DisplayAlert("", "Please check your Internet Connectivity", "OK");
+                        return;
                     }
                 }
                 btnExpert.Image = "expert";
@@ -120,6 +122,7 @@ namespace ME.APP
                     else
                     {
                         await Application.Current.MainPage.DisplayAlert("", "Please check your Internet Connectivity", "OK");
+                        return;
                     }
                 }
                 btnExpert.Image = "expert";

@@ -444,6 +444,7 @@ namespace ME.APP
                 stBoxVowels.Children.Clear();
                 btnCheck.IsVisible = true;
                 stEqua.IsVisible = false;
+                btnSubmit.IsVisible = true;
                 etEvenOdd.Text = string.Empty;
                 etAns.TextColor = Color.Black;
                 etAns.BackgroundColor = Color.White;

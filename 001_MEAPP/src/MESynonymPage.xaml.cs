@@ -112,21 +112,18 @@ namespace ME.APP
                             var ans1 = await Application.Current.MainPage.DisplayAlert("", "Please Reload ", "Reload", "Cancel");
                             if (ans1)
                             {
-                                // Retries by calling itself without await. Each refusal adds
-                                // another pending call while this one continues to the lines
-                                // below.
+                                // Retries by calling itself without await; return stops this call
+                                // from using the null words.
                                 GenerateTheWordView();
                             }
                             else
                             {
                                 await Navigation.PushModalAsync(new NavigationPage(new MEHome_InstructionsPage()));
                             }
-
+                            return;
                         }
                     }
 
-                    // If the fetch gave null, words is still null here, so this throws and the
-                    // catch shows the connection alert.
                     lblGeneratedWord.Text = words.Word.ToUpper();
                     // Adds a space after each comma of the hint list, e.g. "big,large" becomes
                     // "big, large". The change is kept in the model, so a second pass would double
@@ -170,7 +167,7 @@ namespace ME.APP
                     {
                         DisplayAlert("", "Please enter any Synonym", "OK");
                     }
-                    else if (!(synonym.Contains((etSyn.Text.ToUpper().Trim()))))
+                    else if (!synonym.Split(',').Select(s => s.Trim()).Contains(etSyn.Text.ToUpper().Trim()))
                     {
                         DisplayAlert("", "Please enter correct Synonym", "OK");
                     }
@@ -296,10 +293,9 @@ namespace ME.APP
                         btnNextRound.IsVisible = true;
                         btnSubmit.IsVisible = false;
                         GlobalConstants.IsWordCompleted = 2;
-                        // The points are the length of the given word. The points saved to the
-                        // server and shown in the message use the synonym length, so the numbers
-                        // can differ.
-                        GlobalConstants.Points = GlobalConstants.Points + words.Word.Length;
+                        // The points are the length of the synonym, as saved to the server and
+                        // shown in the message.
+                        GlobalConstants.Points = GlobalConstants.Points + etSyn.Text.Length;
 
                         if (Application.Current.Properties.ContainsKey("Points"))
                         {
@@ -309,12 +305,11 @@ namespace ME.APP
                                 // Convert.ToInt32 returns 0, so the count starts again from zero.
                                 var score_s = Application.Current.Properties["Points"] as string;
                                 int score = Convert.ToInt32(score_s);
-                                score = score + words.Word.Length;
+                                score = score + etSyn.Text.Length;
 
                                 var emailId = Application.Current.Properties["Email"] as string;
                                 // Next Round is unlocked before the server call. If that call
-                                // throws, the local points are reset to "0", but the player can
-                                // still move on.
+                                // throws, the outer catch tells the player, who can still move on.
                                 canNavigate = true;
                                 btnNextRound.Opacity = 1;
                                 await Task.Run(() => MEWordBAL.UpdateGameSynonymPoints(emailId, words.WordID.ToString(), words.WordLevel.ToString(), etSyn.Text.Trim().Length.ToString(), "true"));
@@ -322,7 +317,7 @@ namespace ME.APP
                                 // returned without error.
                                 Application.Current.Properties["Points"] = score.ToString();
                             }
-                            catch
+                            catch (FormatException)
                             {
                                 Application.Current.Properties["Points"] = "0";
                             }

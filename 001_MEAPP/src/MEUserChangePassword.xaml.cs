@@ -44,8 +44,7 @@ namespace ME.APP
                         // branches that follow.
                         var getChangePassword = await Task.Run(async () => await AuthenticationBAL.ChangePassword(Email, etOldPassword.Text, etNewPassword.Text, etConfirmNewPassword.Text, Token));
                         // A null or empty reply is treated as success. Any other reply that
-                        // matches neither phrase below leaves the label untouched, so the user
-                        // gets no message.
+                        // matches neither phrase below asks the user to try again.
                         if (string.IsNullOrEmpty(getChangePassword))
                         {
                             await DisplayAlert("", "You have Changed your password", "OK");
@@ -60,6 +59,11 @@ namespace ME.APP
                         else if (getChangePassword.Contains("Incorrect password"))
                         {
                             messageLabel.Text = "Old password is incorrect";
+                            messageLabel.TextColor = Color.Red;
+                        }
+                        else
+                        {
+                            messageLabel.Text = "Please try again";
                             messageLabel.TextColor = Color.Red;
                         }
                         // The loading popup is closed only after the reply has been handled. The

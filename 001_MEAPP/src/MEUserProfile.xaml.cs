@@ -51,6 +51,7 @@ namespace ME.APP
                     }
                     else
                     {
+                        await Application.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage());
                          var result = await Task.Run(() => BusinessAccessLayer.UserProfileBAL.UpdateUserProfilePostMethod(etEMail.Text, etFirstName.Text, etLastName.Text, genderValue));
 
                         // A non-empty reply that lacks "successfully" is treated as JSON carrying
@@ -58,9 +59,6 @@ namespace ME.APP
                         // text with quotes turned into spaces.
                         if (!string.IsNullOrEmpty(result) && !result.Contains("successfully"))
                         {
-                            // This popup is pushed only on the JSON branch, yet PopAllAsync below
-                            // runs on both branches.
-                            await Application.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage());
                             var data = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.UserProfile>(result);
                             if (data != null)
                             {
@@ -70,7 +68,7 @@ namespace ME.APP
                         else
                         {
                             // A null result reaches this line and throws, which the outer catch
-                            // swallows.
+                            // reports.
                             await DisplayAlert("", result.Replace('"', ' '), "OK");
                         }
 
@@ -93,6 +91,7 @@ namespace ME.APP
                 catch (Exception)
                 {
                 }
+                await DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "OK");
             }
         }
 

@@ -155,6 +155,7 @@ namespace ME.APP
             }
             catch (Exception)
             {
+                await PopupNavigation.PopAllAsync();
                 await DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "Cancel");
                 btnNewWord.IsEnabled = true;
             }
@@ -265,10 +266,10 @@ namespace ME.APP
 
                                 var email = Application.Current.Properties["Email"] as string;
                                 // The server update runs off the UI thread; its response is not
-                                // inspected.
+                                // inspected, and its failure goes on to the outer catch.
                                 var responseWordPoints = await Task.Run(() => MEWordBAL.UpdateGameWordPoints(email, words.WordID.ToString(), words.WordLevel, words.Word.Length.ToString(),"true"));
                             }
-                            catch (Exception)
+                            catch (FormatException)
                             {
                                 Application.Current.Properties["Points"] = "0";
                             }

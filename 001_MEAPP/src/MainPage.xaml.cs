@@ -138,7 +138,8 @@ namespace ME.APP
                 await PopupNavigation.PopAllAsync(true);
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", "Please try again", "Ok");
             }
-            await PopupNavigation.PopAllAsync(true);
+            if (PopupNavigation.PopupStack.Any())
+                await PopupNavigation.PopAllAsync(true);
         }
 
         private void KeyboardService_KeyboardIsShown(object sender, EventArgs e)
@@ -286,7 +287,8 @@ namespace ME.APP
                         await PopupNavigation.PopAllAsync(true);
                         await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", "Please try again", "Ok");
                     }
-                    await PopupNavigation.PopAllAsync(true);
+                    if (PopupNavigation.PopupStack.Any())
+                        await PopupNavigation.PopAllAsync(true);
                     await store.SaveAsync(account = e.Account, GlobalConstants.AppName);
 
                 }
@@ -295,7 +297,8 @@ namespace ME.APP
             catch (Exception ex)
             {
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", ex.Message, "Ok");
-                await PopupNavigation.PopAllAsync(true);
+                if (PopupNavigation.PopupStack.Any())
+                    await PopupNavigation.PopAllAsync(true);
             }
         }
         void OnAuthError(object sender, AuthenticatorErrorEventArgs e)

@@ -332,9 +332,10 @@ namespace ME.APP
             }
             catch (Exception ex)
             {
-                // Any failure, including one during deserialization, only closes the popups and
-                // shows no message.
+                // Any failure, including one during deserialization, closes the popups and
+                // shows the same message as a bad reply.
                 await PopupNavigation.PopAllAsync();
+                await DisplayAlert("", "Unable to Connect Server", "Ok");
             }
         }
     }

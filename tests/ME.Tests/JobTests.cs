@@ -183,12 +183,33 @@ namespace ME.Tests
         }
 
         [Fact]
+        public async Task Rounds_AFailedPointsUpdateIsToldAndKeepsTheStoredPoints()
+        {
+            const string Unreachable = "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection";
+            var (play, _) = await Play.SignedIn();
+            play.Do("tap START GAME");
+            string word = play.Text("lblGeneratedWord");
+            play.Unreachable(p => p.Solve(word));
+            Assert.Equal(Unreachable, play.Alert);
+            Assert.Equal(word.Length.ToString(), play.Phone.App.Properties["Points"]);
+
+            foreach (string hint in new[] { "lbSynonyms", "lbAntonynms" })
+            {
+                play.Do("answer Cancel", "tap Next Round").Unreachable(p => p.PlayHint(hint));
+                Assert.Equal(Unreachable, play.Alert);
+                Assert.Equal(word.Length.ToString(), play.Phone.App.Properties["Points"]);
+            }
+            Assert.Equal("ANTONYMS", play.Title);
+        }
+
+        [Fact]
         public async Task Synonyms_ASynonymOfTheWordIsPlayedForPoints()
         {
             var (play, email) = await Play.SignedIn();
             play.ToSynonyms();
             Assert.Equal("Please enter any Synonym", play.Do("tap btnCheck").Alert);
-            Assert.Equal("Please enter correct Synonym", play.Do("answer OK", "type etSyn zzz", "tap btnCheck").Alert);
+            string letter = play.Text("lbSynonyms").Substring("Hint : ".Length, 1);
+            Assert.Equal("Please enter correct Synonym", play.Do("answer OK", "type etSyn " + letter, "tap btnCheck").Alert);
 
             string synonym = play.Do("answer OK").PlayHint("lbSynonyms");
             Assert.Equal($"Great! Your answer is right. you won {synonym.Length} points", play.Alert);
@@ -203,7 +224,8 @@ namespace ME.Tests
             play.PlayHint("lbSynonyms");
             play.Do("answer ok", "tap Next Round");
             Assert.Equal("ANTONYMS", play.Title);
-            Assert.Equal("Please enter correct Antonym", play.Do("type etSyn zzz", "tap btnCheck").Alert);
+            string fragment = play.Text("lbAntonynms").Substring("Hint : ".Length).Split(',')[0].TrimEnd()[..^1];
+            Assert.Equal("Please enter correct Antonym", play.Do("type etSyn " + fragment, "tap btnCheck").Alert);
 
             string antonym = play.Do("answer OK").PlayHint("lbAntonynms");
             Assert.Equal($"Great! Your answer is right. you won {antonym.Length} points", play.Alert);
@@ -222,12 +244,19 @@ namespace ME.Tests
             play.Do("answer ok", "tap Next Round");
             string letters = Regex.Replace(play.Text("lbProverb"), @"[^\w]", "").ToUpperInvariant();
             Assert.Equal("Oops! Something is wrong, please try again.", play.Do($"type etCount {letters.Length + 1}", "tap Check Count").Alert);
+            play.Do("answer OK");
 
-            play.Do("answer OK", $"type etCount {letters.Length}", "tap Check Count", "answer OK");
-            string picked = string.Concat(letters.Where((c, i) => i % 2 == (letters.Length % 2 == 0 ? 1 : 0)));
-            play.Do("type etEvenOdd " + picked.ToLowerInvariant(), "tap btnCheck").Solve(picked);
-            Assert.Equal($"Great! Your answer is right. you won {picked.Length} points", play.Alert);
-            Assert.Equal("WORDS", play.Do("answer Ok", "tap First Round").Title);
+            // A new proverb is played the same way after a solved one.
+            foreach (string button in new[] { "New Proverb", "First Round" })
+            {
+                letters = Regex.Replace(play.Text("lbProverb"), @"[^\w]", "").ToUpperInvariant();
+                play.Do($"type etCount {letters.Length}", "tap Check Count", "answer OK");
+                string picked = string.Concat(letters.Where((c, i) => i % 2 == (letters.Length % 2 == 0 ? 1 : 0)));
+                play.Do("type etEvenOdd " + picked.ToLowerInvariant(), "tap btnCheck").Solve(picked);
+                Assert.Equal($"Great! Your answer is right. you won {picked.Length} points", play.Alert);
+                play.Do("answer Ok", "tap " + button);
+            }
+            Assert.Equal("WORDS", play.Title);
         }
 
         [Fact]
@@ -278,7 +307,10 @@ namespace ME.Tests
             Assert.Equal(email, play.Text("etEMail"));
             Assert.Equal("Please enter any field to update", play.Do("tap Update").Alert);
 
-            play.Do("answer ok", "type etFirstName Kim", "type etLastName Lee", "pick pickerGender Female", "tap Update");
+            play.Do("answer ok", "type etFirstName Kim", "type etLastName Lee", "pick pickerGender Female").Unreachable(p => p.Do("tap Update"));
+            Assert.Equal("Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", play.Alert);
+
+            play.Do("answer OK", "tap Update");
             Assert.Equal("User Profile updated successfully", play.Alert);
             var profile = J(await UserProfileBAL.GetUserProfile("", email));
             Assert.Equal(("Kim", "Lee", "Female"), ((string)profile["FirstName"], (string)profile["LastName"], (string)profile["Gender"]));

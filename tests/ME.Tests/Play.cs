@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using ME.APP;
 using ME.APP.Helper;
@@ -60,6 +61,27 @@ namespace ME.Tests
                 Screen = Phone.Do(command);
                 Assert.DoesNotContain("CRASH", Screen);
                 Assert.DoesNotContain("still busy", Screen);
+            }
+            return this;
+        }
+
+        /// <summary>Plays the steps while the service can't be reached: the BAL's addresses point at a closed port.</summary>
+        public Play Unreachable(Action<Play> steps)
+        {
+            Type agent = typeof(AuthenticationBAL).Assembly.GetType("ME.BusinessAccessLayer.ServiceAgent");
+            void PointAt(string url)
+            {
+                foreach (string field in new[] { "URL4", "URL6" })
+                    agent.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, url);
+            }
+            PointAt("http://127.0.0.1:1/");
+            try
+            {
+                steps(this);
+            }
+            finally
+            {
+                PointAt(Environment.GetEnvironmentVariable("ME_SERVICE_URL"));
             }
             return this;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using ME.APP.Model;
 using ME.BusinessAccessLayer;
@@ -27,7 +28,8 @@ namespace ME.APP.Helper
                 }
                 await Application.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage());
                 string jsonResult = await Task.Run(() => AuthenticationBAL.GetToken(email, password));
-                await PopupNavigation.PopAllAsync();
+                if (PopupNavigation.PopupStack.Any())
+                    await PopupNavigation.PopAllAsync();
                 if (string.IsNullOrEmpty(jsonResult))
                 {
                     await Application.Current.MainPage.DisplayAlert("", "Please try again", "Ok");
@@ -52,7 +54,8 @@ namespace ME.APP.Helper
             }
             catch (Exception)
             {
-                await PopupNavigation.PopAllAsync();
+                if (PopupNavigation.PopupStack.Any())
+                    await PopupNavigation.PopAllAsync();
                 await Application.Current.MainPage.DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "Ok");
             }
         }

@@ -208,11 +208,21 @@ namespace ME.APP.ViewModels
 
 
                                 }
+                                else
+                                {
+                                    await PopupNavigation.PopAllAsync();
+                                    await Application.Current.MainPage.DisplayAlert("", "Please try again", "Ok");
+                                }
                             }
                             else if(result.Contains("Please enter valid details"))
                             {
                                 await PopupNavigation.PopAllAsync();
                                 await Application.Current.MainPage.DisplayAlert("", "Please enter valid details", "Ok");
+                            }
+                            else
+                            {
+                                await PopupNavigation.PopAllAsync();
+                                await Application.Current.MainPage.DisplayAlert("", "Please try again", "Ok");
                             }
 
                             IsBusy = false;

@@ -187,7 +187,7 @@ namespace ME.APP.ViewModels
                         string Token = Application.Current.Properties["Token"] as string;
                         // Runs the blocking call off the UI thread.
                         string result = await Task.Run(() =>
-                        UserProfileBAL.UpdateUserProfile(Email, MobileNumber, FirstName, LastName, profileGender, Token));
+                        UserProfileBAL.UpdateUserProfile(Email, MobileNumber, FirstName, LastName, Gender[GenderSelectedIndex], Token));
 
 
                         // Any non-empty reply counts as success; its content is not inspected. An
@@ -235,9 +235,9 @@ namespace ME.APP.ViewModels
             {
                 errorMessage = "Please enter EmailID";
             }
-            else if (string.IsNullOrEmpty(""))
+            else if (string.IsNullOrEmpty(firstName) && string.IsNullOrEmpty(lastName))
             {
-                errorMessage += "Please enter Password";
+                errorMessage += "Please enter any field to update";
             }
 
             return (errorMessage == "") ? true : false;

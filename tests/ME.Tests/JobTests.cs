@@ -11,6 +11,8 @@ namespace ME.Tests
     [Collection("server")]
     public class JobTests
     {
+        const string ConnectionFailure = "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection";
+
         [Fact]
         public async Task Start_OpensLoginWithoutASession_AndHomeWithTheSavedOne()
         {
@@ -185,18 +187,17 @@ namespace ME.Tests
         [Fact]
         public async Task Rounds_AFailedPointsUpdateIsToldAndKeepsTheStoredPoints()
         {
-            const string Unreachable = "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection";
             var (play, _) = await Play.SignedIn();
             play.Do("tap START GAME");
             string word = play.Text("lblGeneratedWord");
             play.Unreachable(p => p.Solve(word));
-            Assert.Equal(Unreachable, play.Alert);
+            Assert.Equal(ConnectionFailure, play.Alert);
             Assert.Equal(word.Length.ToString(), play.Phone.App.Properties["Points"]);
 
             foreach (string hint in new[] { "lbSynonyms", "lbAntonynms" })
             {
                 play.Do("answer Cancel", "tap Next Round").Unreachable(p => p.PlayHint(hint));
-                Assert.Equal(Unreachable, play.Alert);
+                Assert.Equal(ConnectionFailure, play.Alert);
                 Assert.Equal(word.Length.ToString(), play.Phone.App.Properties["Points"]);
             }
             Assert.Equal("ANTONYMS", play.Title);
@@ -308,7 +309,7 @@ namespace ME.Tests
             Assert.Equal("Please enter any field to update", play.Do("tap Update").Alert);
 
             play.Do("answer ok", "type etFirstName Kim", "type etLastName Lee", "pick pickerGender Female").Unreachable(p => p.Do("tap Update"));
-            Assert.Equal("Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", play.Alert);
+            Assert.Equal(ConnectionFailure, play.Alert);
 
             play.Do("answer OK", "tap Update");
             Assert.Equal("User Profile updated successfully", play.Alert);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Auth.Presenters;
 using Xamarin.Auth;
@@ -77,39 +78,48 @@ namespace ME.APP
         }
         async void FOnAuthCompleted(object sender, AuthenticatorCompletedEventArgs e)
         {
-            User user = null;
-            if (e.IsAuthenticated)
+            try
             {
-
-                var request = new OAuth2Request("GET", new Uri(fbConst.UserInfoUrl), null, e.Account);
-                var response = await request.GetResponseAsync();
-                if (response != null)
+                User user = null;
+                if (e.IsAuthenticated)
                 {
 
-                    user = JsonConvert.DeserializeObject<User>(await response.GetResponseTextAsync());
-                }
-
-                var strdetails = request.Account.Serialize();
-                if (strdetails.Contains("access_token="))
-                {
-                    var request1 = new OAuth2Request("GET", new Uri(fbConst.AndroidDel), null, e.Account);
-                    var response1 = await request1.GetResponseAsync();
-                    if (response1 != null)
+                    var request = new OAuth2Request("GET", new Uri(fbConst.UserInfoUrl), null, e.Account);
+                    var response = await request.GetResponseAsync();
+                    if (response != null)
                     {
-                        var content1 = await response1.GetResponseTextAsync();
+
+                        user = JsonConvert.DeserializeObject<User>(await response.GetResponseTextAsync());
+                    }
+
+                    var strdetails = request.Account.Serialize();
+                    if (strdetails.Contains("access_token="))
+                    {
+                        var request1 = new OAuth2Request("GET", new Uri(fbConst.AndroidDel), null, e.Account);
+                        var response1 = await request1.GetResponseAsync();
+                        if (response1 != null)
+                        {
+                            var content1 = await response1.GetResponseTextAsync();
+                        }
+                    }
+                    if (user != null && !string.IsNullOrEmpty(user.Email))
+                    {
+                        await getuserdetails(user);
+                    }
+                    else
+                    {
+                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", "Please try again", "Ok");
                     }
                 }
-                if (user != null && !string.IsNullOrEmpty(user.Email))
-                {
-                    getuserdetails(user);
-                }
-                else
-                {
-                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", "Please try again", "Ok");
-                }
+            }
+            catch (Exception ex)
+            {
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("", ex.Message, "Ok");
+                if (PopupNavigation.PopupStack.Any())
+                    await PopupNavigation.PopAllAsync(true);
             }
         }
-        async void getuserdetails(User user)
+        async Task getuserdetails(User user)
         {
             await Application.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage(), true);
             var json = await UserProfileBAL.SocialLoginPostMethod(user.Email);

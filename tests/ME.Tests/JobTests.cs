@@ -105,6 +105,10 @@ namespace ME.Tests
 
             Assert.Equal(Play.Home, play.Do("tap lblGoogle", "signin " + google).Title);
             Assert.Equal(Play.Home, Play.Start().Do("tap lblFacebook", "signin " + facebook).Title);
+            play = Play.Start().Unreachable(p => p.Do("tap lblFacebook", "signin " + NewEmail()));
+            Assert.Contains("Connection refused", play.Alert);
+            Assert.Equal("MainPage", play.Do("answer Ok").Title);
+            Assert.DoesNotContain("MELoadingPage", play.Screen);
             foreach (string email in new[] { google, facebook })
                 Assert.Contains("access_token", await AuthenticationBAL.LoginExternal(email));
         }

@@ -31,7 +31,7 @@ namespace ME.APP
                         scrollayout.ScrollToAsync(0, 40, true);
                         extra.IsVisible = false;
                     }
-                    catch (Exception exp)
+                    catch (Exception)
                     {
 
                     }
@@ -45,13 +45,13 @@ namespace ME.APP
                         extra.IsVisible = true;
                         scrollayout.IsEnabled = true;
                     }
-                    catch (Exception exp)
+                    catch (Exception)
                     {
 
                     }
                 };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }

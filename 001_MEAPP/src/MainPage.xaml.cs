@@ -52,31 +52,29 @@ namespace ME.APP
             tapGestureRecognizerGoogle.Tapped += ButtonGoogle_Clicked;
             lblGoogle.GestureRecognizers.Add(tapGestureRecognizerGoogle);
 
-            var tapGestureRecognizerfacebook = new TapGestureRecognizer();
-            tapGestureRecognizerfacebook.Tapped += BtnFacebookLogin_Clicked;
-            lblFacebook.GestureRecognizers.Add(tapGestureRecognizerfacebook);
+            var tapGestureRecognizerFacebook = new TapGestureRecognizer();
+            tapGestureRecognizerFacebook.Tapped += BtnFacebookLogin_Clicked;
+            lblFacebook.GestureRecognizers.Add(tapGestureRecognizerFacebook);
         }
 
         private void BtnFacebookLogin_Clicked(object sender, EventArgs e)
         {
             var authenticator = new OAuth2Authenticator(
                 clientId: fbConst.AndroidClientId,
-                clientSecret: fbConst.AndroidCliendSecret,
+                clientSecret: fbConst.AndroidClientSecret,
                 scope: fbConst.Scope,
                 authorizeUrl: new Uri(fbConst.AuthorizeUrl),
                 redirectUrl: new Uri(fbConst.AndroidRedirectUrl),
                 accessTokenUrl: new Uri(fbConst.AccessTokenUrl),
                 getUsernameAsync: null,
                 isUsingNativeUI: true);
-            {
-                authenticator.AllowCancel = true;
-                authenticator.Completed += FOnAuthCompleted;
-                authenticator.Error += OnAuthError;
-                AuthenticationState.Authenticator = authenticator;
-                new OAuthLoginPresenter().Login(authenticator);
-            }
+            authenticator.AllowCancel = true;
+            authenticator.Completed += OnFacebookAuthCompleted;
+            authenticator.Error += OnAuthError;
+            AuthenticationState.Authenticator = authenticator;
+            new OAuthLoginPresenter().Login(authenticator);
         }
-        async void FOnAuthCompleted(object sender, AuthenticatorCompletedEventArgs e)
+        async void OnFacebookAuthCompleted(object sender, AuthenticatorCompletedEventArgs e)
         {
             try
             {
@@ -92,19 +90,19 @@ namespace ME.APP
                         user = JsonConvert.DeserializeObject<User>(await response.GetResponseTextAsync());
                     }
 
-                    var strdetails = request.Account.Serialize();
-                    if (strdetails.Contains("access_token="))
+                    var serializedAccount = request.Account.Serialize();
+                    if (serializedAccount.Contains("access_token="))
                     {
-                        var request1 = new OAuth2Request("GET", new Uri(fbConst.AndroidDel), null, e.Account);
-                        var response1 = await request1.GetResponseAsync();
-                        if (response1 != null)
+                        var revokeRequest = new OAuth2Request("GET", new Uri(fbConst.AndroidDel), null, e.Account);
+                        var revokeResponse = await revokeRequest.GetResponseAsync();
+                        if (revokeResponse != null)
                         {
-                            var content1 = await response1.GetResponseTextAsync();
+                            await revokeResponse.GetResponseTextAsync();
                         }
                     }
                     if (user != null && !string.IsNullOrEmpty(user.Email))
                     {
-                        await getuserdetails(user);
+                        await LoginWithSocialAccount(user);
                     }
                     else
                     {
@@ -119,7 +117,7 @@ namespace ME.APP
                     await PopupNavigation.PopAllAsync(true);
             }
         }
-        async Task getuserdetails(User user)
+        async Task LoginWithSocialAccount(User user)
         {
             await Application.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage(), true);
             var json = await UserProfileBAL.SocialLoginPostMethod(user.Email);
@@ -185,7 +183,7 @@ namespace ME.APP
         }
         private async void DisplayMessage()
         {
-            if (GlobalConstants.Variable_Password_Change == true)
+            if (GlobalConstants.Variable_Password_Change)
             {
                 await DisplayAlert(string.Empty, "Your new password sent to your Email ID", "OK");
                 GlobalConstants.Variable_Password_Change = false;

@@ -4,7 +4,7 @@ namespace ME.APP.Helper
     public static class fbConst
     {
         public const string AndroidClientId = "YOUR_FACEBOOK_APP_ID";
-        public const string AndroidCliendSecret = "YOUR_FACEBOOK_APP_SECRET";
+        public const string AndroidClientSecret = "YOUR_FACEBOOK_APP_SECRET";
         public const string Scope = "email";
         public const string AuthorizeUrl = "https://www.facebook.com/dialog/oauth/";
         public const string AndroidRedirectUrl = "https://www.facebook.com/connect/login_success.html";

@@ -1,4 +1,5 @@
 using ME.APP.Helper;
+using static Constants;
 using ME.APP.Model;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
@@ -24,17 +25,17 @@ namespace ME.APP
         /// <summary>
         /// Global variable for obtaining the color codes of each text box in word
         /// </summary>
-        private string etWordColor;
+        private string wordColors;
 
         /// <summary>
         /// Global variable for obtaining the color codes of each text box in vowel
         /// </summary>
-        private string etVowelColor;
+        private string vowelColors;
 
         /// <summary>
         /// Global object containing result of equation for cross-check
         /// </summary>
-        private object eqResult;
+        private string eqResult;
 
         /// <summary>
         /// Checks if the process was completed
@@ -48,12 +49,12 @@ namespace ME.APP
         /// <summary>
         /// Holds the Text box
         /// </summary>
-        private WrapLayout oStackLayoutTextBoxes = new WrapLayout { };
+        private WrapLayout textBoxes = new WrapLayout { };
 
         /// <summary>
         /// Holds the Vowel Text box
         /// </summary>
-        private WrapLayout oStackLayoutVowels = new WrapLayout { };
+        private WrapLayout vowelBoxes = new WrapLayout { };
 
         #endregion Globals
 
@@ -64,22 +65,20 @@ namespace ME.APP
             NavigationPage.SetBackButtonTitle(this, "");
             NavigationPage.SetHasBackButton(this, false);
                     words = receivedModel;
-                    // Only the parameter is cleared; words still holds the same model.
-                    receivedModel = null;
                     // Async void, so the constructor continues while the word loads and cannot see
                     // its errors.
                     GenerateTheWordView();
                     
           
-            TapGestureRecognizer h = new TapGestureRecognizer();
-            h.Tapped += showHowtoPlay_Tapped; ;
-            stackHowToPlayHeading.GestureRecognizers.Add(h);
-            TapGestureRecognizer t = new TapGestureRecognizer();
-            t.Tapped += OnClicked;
-            imgAlphaHint.GestureRecognizers.Add(t);
-            TapGestureRecognizer s = new TapGestureRecognizer();
-            s.Tapped += OnClicked;
-            imgVowelHint.GestureRecognizers.Add(s);
+            TapGestureRecognizer howToPlayTap = new TapGestureRecognizer();
+            howToPlayTap.Tapped += showHowtoPlay_Tapped;
+            stackHowToPlayHeading.GestureRecognizers.Add(howToPlayTap);
+            TapGestureRecognizer alphaHintTap = new TapGestureRecognizer();
+            alphaHintTap.Tapped += ShowAlphaHint_Tapped;
+            imgAlphaHint.GestureRecognizers.Add(alphaHintTap);
+            TapGestureRecognizer vowelHintTap = new TapGestureRecognizer();
+            vowelHintTap.Tapped += ShowAlphaHint_Tapped;
+            imgVowelHint.GestureRecognizers.Add(vowelHintTap);
 
         }
         private void showHowtoPlay_Tapped(object sender, EventArgs e)
@@ -106,8 +105,8 @@ namespace ME.APP
         {
             try
             {
-                oStackLayoutTextBoxes.Children.Clear();
-                oStackLayoutVowels.Children.Clear();
+                textBoxes.Children.Clear();
+                vowelBoxes.Children.Clear();
                 btnCheck.Text = "Submit";
                 stMainBox.IsVisible = false;
                 etSyn.Text = "";
@@ -181,7 +180,7 @@ namespace ME.APP
 
         #endregion GenerateWordView
 
-        #region Check Resuklt & Generate Equation
+        #region Check Result & Generate Equation
 
         /// <summary>
         /// display the text boxes automatically generated based on the matching
@@ -196,7 +195,7 @@ namespace ME.APP
             {
                 // AntonymsCorrectAnswer is a comma-separated list; the entry must be one of its
                 // antonyms, e.g. "HOT" from "HOT,WARM".
-                string chkWord = words.AntonymsCorrectAnswer.ToUpper();
+                string acceptedAntonyms = words.AntonymsCorrectAnswer.ToUpper();
                 if (btnCheck.Text == "Submit")
                 {
                     // etSyn.Text is assumed non-null; a null Text throws and reaches the catch.
@@ -204,108 +203,102 @@ namespace ME.APP
                     {
                         DisplayAlert("", "Please enter any Antonym", "OK");
                     }
-                    else if (!chkWord.Split(',').Select(a => a.Trim()).Contains(etSyn.Text.ToUpper().Trim()))
+                    else if (!acceptedAntonyms.Split(',').Select(a => a.Trim()).Contains(etSyn.Text.ToUpper().Trim()))
                     {
                         DisplayAlert("", "Please enter correct Antonym", "OK");
                     }
                     else
                     {
                         //To avoid non alphanumeric entry
-                        etSyn.Text = (Regex.Replace(etSyn.Text, @"[^\w\d]", ""));
+                        etSyn.Text = Regex.Replace(etSyn.Text, @"[^\w\d]", "");
                         btnCheck.Text = "Check";
                         stMainBox.IsVisible = true;
 
                         // Read after the regex strip, so the boxes are built from letters and
                         // digits only.
-                        var enDisplayWord = etSyn.Text.ToUpper();
+                        var antonym = etSyn.Text.ToUpper();
                         etSyn.IsEnabled = false;
                         // The helper replaces both layout fields, so the old ones are dropped and
                         // the new children are moved into the XAML WrapLayouts.
-                        MEGenerateTextboxHelper.GenerateTextbox(enDisplayWord, out oStackLayoutTextBoxes, out oStackLayoutVowels);
+                        MEGenerateTextboxHelper.GenerateTextbox(antonym, out textBoxes, out vowelBoxes);
 
                         // ToList copies the children first, because adding a view to stBox removes
                         // it from its old parent while the loop runs.
-                        foreach (var item in oStackLayoutTextBoxes.Children.ToList())
+                        foreach (var view in textBoxes.Children.ToList())
                         {
-                            stBox.Children.Add(item);
+                            stBox.Children.Add(view);
                         }
 
-                        foreach (var header in oStackLayoutVowels.Children.ToList())
+                        foreach (var view in vowelBoxes.Children.ToList())
                         {
-                            stBoxVowels.Children.Add(header);
+                            stBoxVowels.Children.Add(view);
                         }
                         // The live XAML layouts are kept globally and in the fields, so later
                         // checks read the boxes the player actually typed into.
                         GlobalConstants.textBoxes = stBox;
                         GlobalConstants.vowelBoxes = stBoxVowels;
-                        oStackLayoutTextBoxes = GlobalConstants.textBoxes;
-                        oStackLayoutVowels = GlobalConstants.vowelBoxes;
+                        textBoxes = GlobalConstants.textBoxes;
+                        vowelBoxes = GlobalConstants.vowelBoxes;
                     }
                 }
                 else
                 {
-                    etWordColor = etVowelColor = "";
+                    wordColors = vowelColors = "";
                     digitalNumbers.Clear();
-                    bool isNullCheck = false;
+                    bool isEntryEmpty = false;
                     // CheckingResult has to run before the color loops, because those loops read
                     // TextColor to decide whether every digit was right.
-                    MEGenerateTextboxHelper.CheckingResult(oStackLayoutTextBoxes, oStackLayoutVowels);
-                    foreach (var entry in oStackLayoutTextBoxes.Children)
+                    MEGenerateTextboxHelper.CheckingResult(textBoxes, vowelBoxes);
+                    foreach (Entry entry in textBoxes.Children)
                     {
-                        etWordColor += ((Entry)entry).TextColor + " ";
+                        wordColors += entry.TextColor + " ";
                         // The digit list is built in box order, letters first and then vowels, and
                         // that order is the one the equation is generated from.
-                        var digitValue = Convert.ToInt32(((Entry)entry).Placeholder);
-                        digitalNumbers.Add(Convert.ToDouble(digitValue));
+                        digitalNumbers.Add(Convert.ToInt32(entry.Placeholder));
 
                         // The loop breaks at the first empty box, so digitalNumbers may be
-                        // partial; it is only used when isNullCheck stays false.
-                        if (string.IsNullOrEmpty(((Entry)entry).Text) && !isNullCheck)
+                        // partial; it is only used when isEntryEmpty stays false.
+                        if (string.IsNullOrEmpty(entry.Text) && !isEntryEmpty)
                         {
                             DisplayAlert("", "Please fill all fields for letters", "Ok");
-                            isNullCheck = true;
+                            isEntryEmpty = true;
                             break;
                         }
                     }
 
-                    foreach (var vowelEntry in oStackLayoutVowels.Children)
+                    foreach (Entry vowelEntry in vowelBoxes.Children)
                     {
-                        etVowelColor += ((Entry)vowelEntry).TextColor + " ";
-                        var digitValue = Convert.ToInt32(((Entry)vowelEntry).Placeholder);
-                        digitalNumbers.Add(Convert.ToDouble(digitValue));
+                        vowelColors += vowelEntry.TextColor + " ";
+                        digitalNumbers.Add(Convert.ToInt32(vowelEntry.Placeholder));
 
-                        if (string.IsNullOrEmpty(((Entry)vowelEntry).Text) && !isNullCheck)
+                        if (string.IsNullOrEmpty(vowelEntry.Text) && !isEntryEmpty)
                         {
                             DisplayAlert("", "Please fill all fields for vowels", "Ok");
-                            isNullCheck = true;
+                            isEntryEmpty = true;
                             break;
                         }
                     }
 
                     // A red entry's TextColor prints with "R=1", so any red box in either row
-                    // blocks the equation; isNullCheck stops a second alert after the empty-field
+                    // blocks the equation; isEntryEmpty stops a second alert after the empty-field
                     // one.
-                    if (!etWordColor.Contains("R=1") && !etVowelColor.Contains("R=1") && !isNullCheck)
+                    if (!wordColors.Contains("R=1") && !vowelColors.Contains("R=1") && !isEntryEmpty)
                     {
-                        string displayExpression = "";
-                        // Placeholders are read as whole integers, so a placeholder that is not a
-                        // number throws here and the outer catch shows the connection message
-                        // instead.
-                        object equationValue = GenerateMathsExpression.GetExpression(digitalNumbers.Cast<double>().ToList(), out displayExpression);
+                        double equationValue = GenerateMathsExpression.GetExpression(digitalNumbers, out string expression);
 
                         // The answer is kept as a string and later compared as text, so "12"
                         // passes but "12.0" or " 12" fails.
                         eqResult = equationValue.ToString();
-                        lbEquation.Text = displayExpression;
+                        lbEquation.Text = expression;
                         btnCheck.IsVisible = false;
                         stEqua.IsVisible = true;
-                        DisplayAlert("", SFMessageGenerator.MessageGenerator(1, 0), "Ok");
+                        DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Status, (int)ErrorMessages.AnswerRightMsg), "Ok");
 
-                        oStackLayoutTextBoxes.IsEnabled = false;
-                        oStackLayoutVowels.IsEnabled = false;
+                        textBoxes.IsEnabled = false;
+                        vowelBoxes.IsEnabled = false;
                     }
-                    else if (!isNullCheck)
-                        DisplayAlert("", SFMessageGenerator.MessageGenerator(0, 3), "OK");
+                    else if (!isEntryEmpty)
+                        DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Fail, (int)ErrorMessages.TryAgainMsg), "OK");
                 }
             }
             catch (Exception)
@@ -314,7 +307,7 @@ namespace ME.APP
             }
         }
 
-        #endregion Check Resuklt & Generate Equation
+        #endregion Check Result & Generate Equation
 
         #region Submit and navigate to next page
 
@@ -322,9 +315,9 @@ namespace ME.APP
         /// Display alert based on the answer the user gives
         /// and navigates to respective page
         /// </summary>
-        /// <param name="send">object</param>
+        /// <param name="sender">object</param>
         /// <param name="e">event</param>
-        private async void OnSubmitClicked(object send, EventArgs e)
+        private async void OnSubmitClicked(object sender, EventArgs e)
         {
             try
             {
@@ -335,7 +328,7 @@ namespace ME.APP
                     {
                         await DisplayAlert("", "Please Enter the Value", "Ok");
                     }
-                    else if (etAns.Text == eqResult.ToString())
+                    else if (etAns.Text == eqResult)
                     {
                         etAns.TextColor = Color.Green;
                         etAns.BackgroundColor = Color.White;
@@ -351,16 +344,15 @@ namespace ME.APP
                             try
                             {
                                 //get the points from current app session
-                                var lPoints = App.Current.Properties["Points"] as string;
-                                int s = Convert.ToInt32(lPoints);
+                                int storedPoints = Convert.ToInt32(App.Current.Properties["Points"] as string);
                                 var email = App.Current.Properties["Email"] as string;
 
                                 await App.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage());
                                 ///update word answers with points
-                                await Task.Run(() => MEWordBAL.UpdateGameAntonymPoints(email, words.WordID.ToString(), words.WordLevel.ToString(), etSyn.Text.Trim().Length.ToString(), "true"));
+                                await Task.Run(() => MEWordBAL.UpdateGameAntonymPoints(email, words.WordID.ToString(), words.WordLevel, etSyn.Text.Trim().Length.ToString(), "true"));
                                 // The local total is written only after the server update returns,
                                 // so a failed update leaves it as it was.
-                                App.Current.Properties["Points"] = (s + etSyn.Text.Length).ToString();
+                                App.Current.Properties["Points"] = (storedPoints + etSyn.Text.Length).ToString();
                                 // Next Round is unlocked only on this path, after the server
                                 // update succeeds.
                                 canNavigate = true;
@@ -390,13 +382,13 @@ namespace ME.APP
                             await Task.Run(() => MEWordBAL.UpdateWordStatus("", GlobalConstants.Variable_Email, words.WordID.ToString()));
 
                         }
-                        await DisplayAlert("", SFMessageGenerator.MessageGenerator(1, 0) + " you won " + etSyn.Text.Trim().Length + " points", "Ok");
+                        await DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Status, (int)ErrorMessages.AnswerRightMsg) + " you won " + etSyn.Text.Trim().Length + " points", "Ok");
                     }
                     else
                     {
                         etAns.TextColor = Color.Red;
                         etAns.BackgroundColor = Color.White;
-                        await DisplayAlert("", SFMessageGenerator.MessageGenerator(0, 3), "OK");
+                        await DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Fail, (int)ErrorMessages.TryAgainMsg), "OK");
                     }
                 }
                 else
@@ -422,7 +414,7 @@ namespace ME.APP
         }
 
 
-        private void OnClicked(object sender, EventArgs e)
+        private void ShowAlphaHint_Tapped(object sender, EventArgs e)
         {
             Navigation.PushPopupAsync(new AlphabetReferencePage());
         }
@@ -458,8 +450,8 @@ namespace ME.APP
 
                 // These fields point at stBox and stBoxVowels after a Check, so this enables the
                 // XAML layouts again after a solved word.
-                oStackLayoutTextBoxes.IsEnabled = true;
-                oStackLayoutVowels.IsEnabled = true;
+                textBoxes.IsEnabled = true;
+                vowelBoxes.IsEnabled = true;
             }
             catch (Exception ex)
             {
@@ -478,7 +470,7 @@ namespace ME.APP
             // the next round.
             if (words?.Word != null)
             {
-                if (canNavigate == true)
+                if (canNavigate)
                     await Navigation.PushAsync(new MEProverbPage());
                 else
                 {

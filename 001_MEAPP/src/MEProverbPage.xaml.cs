@@ -1,8 +1,10 @@
 using ME.APP.Helper;
+using static Constants;
 using ME.APP.Model;
 using ME.BusinessAccessLayer;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
+using Rg.Plugins.Popup.Extensions;
 using Plugin.InAppBilling;
 using System;
 using System.Collections.Generic;
@@ -18,14 +20,14 @@ namespace ME.APP
     public partial class MEProverbPage : ContentPage
     {
         ProverbModel proverb;
-        string etWordColor;
-        string etVowelColor;
+        string wordColors;
+        string vowelColors;
         List<double> digitalNumbers = new List<double>();
         string eqResult;
-        string EvenLetters, OddLetters,generatedWord;
-        string EvenOdd;
-        WrapLayout oStackLayoutTextBoxes = new WrapLayout();
-        WrapLayout oStackLayoutVowels = new WrapLayout();
+        string evenLetters, oddLetters,generatedWord;
+        string proverbLetters;
+        WrapLayout textBoxes = new WrapLayout();
+        WrapLayout vowelBoxes = new WrapLayout();
 
         bool canNavigate;
 
@@ -41,17 +43,17 @@ namespace ME.APP
 
             GenerateTheWordView();
 
-            var showHowtoPlay = new TapGestureRecognizer();
-            showHowtoPlay.Tapped += showHowtoPlay_Tapped;
-            stackHowToPlayHeading.GestureRecognizers.Add(showHowtoPlay);
+            var howToPlayTap = new TapGestureRecognizer();
+            howToPlayTap.Tapped += showHowtoPlay_Tapped;
+            stackHowToPlayHeading.GestureRecognizers.Add(howToPlayTap);
 
-            var checkHintTap = new TapGestureRecognizer();
-            checkHintTap.Tapped += OnClicked;
-            imgAlphaHint.GestureRecognizers.Add(checkHintTap);
+            var alphaHintTap = new TapGestureRecognizer();
+            alphaHintTap.Tapped += ShowAlphaHint_Tapped;
+            imgAlphaHint.GestureRecognizers.Add(alphaHintTap);
 
-            var checkHintTap1 = new TapGestureRecognizer();
-            checkHintTap1.Tapped += OnClicked;
-            imgVowelHint.GestureRecognizers.Add(checkHintTap1);
+            var vowelHintTap = new TapGestureRecognizer();
+            vowelHintTap.Tapped += ShowAlphaHint_Tapped;
+            imgVowelHint.GestureRecognizers.Add(vowelHintTap);
         }
 
         private void EtCount_TextChanged(object sender, TextChangedEventArgs e)
@@ -87,25 +89,22 @@ namespace ME.APP
                 if (CrossConnectivity.Current.IsConnected)
                 {
                     generatedWord = "";
-                    EvenLetters = "";
-                    OddLetters = "";
+                    evenLetters = "";
+                    oddLetters = "";
                     etCount.Text = "";
                     etCount.BackgroundColor = Color.Default;
                     btnCheck.Text = "Check Count";
                     etEvenOdd.IsVisible = false;
                     stMainBox.IsVisible = false;
-                    oStackLayoutTextBoxes.Children.Clear();
-                    oStackLayoutVowels.Children.Clear();
+                    textBoxes.Children.Clear();
+                    vowelBoxes.Children.Clear();
                     // A loading popup is shown before the network call. Every path below,
                     // including the catch, calls PopAllAsync so the popup does not stay on screen.
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Application.Current.MainPage.Navigation, new MELoadingPage());
+                    await Application.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage());
 
                     // The proverb is fetched on a worker thread so the UI thread is not blocked
                     // while waiting for the server.
-                    string response = await Task.Run(() =>
-                    {
-                        return ProvabsBAL.GetRandomProverb("");
-                    });
+                    string response = await Task.Run(() => ProvabsBAL.GetRandomProverb(""));
 
                     if (response != null)
                     {
@@ -114,41 +113,41 @@ namespace ME.APP
                         // Removing every character that is not a word character leaves only
                         // letters and digits. For example, "NO PAIN, NO GAIN" becomes
                         // "NOPAINNOGAIN", which has 12 characters.
-                        EvenOdd = Regex.Replace(proverb.Proverb, @"[^\w\d]", "");
+                        proverbLetters = Regex.Replace(proverb.Proverb, @"[^\w\d]", "");
 
-                        if (EvenOdd.Contains(" "))
+                        if (proverbLetters.Contains(" "))
                         {
-                            EvenOdd = EvenOdd.Replace(" ", "");
+                            proverbLetters = proverbLetters.Replace(" ", "");
                         }
 
                         // Positions count from 1, so the first character is odd. For
                         // "NOPAINNOGAIN", the odd letters are "NPINGI" and the even letters are
                         // "OANOAN".
                         int counter = 1;
-                        foreach (var i in EvenOdd)
+                        foreach (var letter in proverbLetters)
                         {
                             if (counter % 2 == 0)
                             {
-                                EvenLetters = EvenLetters + i.ToString().ToUpper();
+                                evenLetters = evenLetters + letter.ToString().ToUpper();
                             }
                             else
                             {
-                                OddLetters = OddLetters + i.ToString().ToUpper();
+                                oddLetters = oddLetters + letter.ToString().ToUpper();
                             }
                             counter++;
                         }
 
                         // The proverb's length picks the target. An even count asks for the even
                         // letters and an odd count asks for the odd letters. The count the player
-                        // must enter in etCount is this same EvenOdd.Length.
-                        if (EvenOdd.Length % 2 == 0) 
+                        // must enter in etCount is this same proverbLetters.Length.
+                        if (proverbLetters.Length % 2 == 0) 
                         {
-                            generatedWord = EvenLetters;
+                            generatedWord = evenLetters;
                             etEvenOdd.Placeholder = "Enter even letters in given Proverb";
                         }
                         else
                         {
-                            generatedWord = OddLetters;
+                            generatedWord = oddLetters;
                             etEvenOdd.Placeholder = "Enter odd letters in given Proverb";
                         }
 
@@ -167,7 +166,7 @@ namespace ME.APP
                         }
                         else
                         {
-                            await this.Navigation.PushModalAsync(new NavigationPage((new MEHome_InstructionsPage())));
+                            await this.Navigation.PushModalAsync(new NavigationPage(new MEHome_InstructionsPage()));
                         }
                     }
                 }
@@ -175,10 +174,10 @@ namespace ME.APP
                 {
                     // Without a connection, no proverb is requested and the player is sent to the
                     // instructions page in a modal navigation page.
-                    await this.Navigation.PushModalAsync(new NavigationPage((new MEHome_InstructionsPage())));
+                    await this.Navigation.PushModalAsync(new NavigationPage(new MEHome_InstructionsPage()));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "Cancel");
                 await Rg.Plugins.Popup.Services.PopupNavigation.PopAllAsync(true);
@@ -208,7 +207,7 @@ namespace ME.APP
                             etCount.Text = string.Empty;
                             DisplayAlert("", "Please enter numbers only", "Ok");
                         }
-                        else if (EvenOdd.Length == Convert.ToInt32(etCount.Text))
+                        else if (proverbLetters.Length == Convert.ToInt32(etCount.Text))
                         {
                             etCount.TextColor = Color.Green;
                             etCount.BackgroundColor = Color.White;
@@ -217,13 +216,13 @@ namespace ME.APP
                             // Locking the count keeps it fixed while the player types the letters
                             // for this length.
                             etCount.IsEnabled = false; 
-                            DisplayAlert("", SFMessageGenerator.MessageGenerator(1, 0), "OK");
+                            DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Status, (int)ErrorMessages.AnswerRightMsg), "OK");
                         }
                         else
                         {
                             etCount.TextColor = Color.Red;
                             etCount.BackgroundColor = Color.White;
-                            DisplayAlert("", SFMessageGenerator.MessageGenerator(0, 3), "OK");
+                            DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Fail, (int)ErrorMessages.TryAgainMsg), "OK");
                         }
                     }
                     else
@@ -235,8 +234,8 @@ namespace ME.APP
                 {
                     if (!string.IsNullOrEmpty(etEvenOdd.Text))
                     {
-                        // The typed letters are upper-cased before comparing because EvenLetters
-                        // and OddLetters were built upper-case. Any space or comma the player
+                        // The typed letters are upper-cased before comparing because evenLetters
+                        // and oddLetters were built upper-case. Any space or comma the player
                         // types makes the match fail.
                         if (generatedWord == etEvenOdd.Text.ToUpper())
                         {
@@ -248,14 +247,14 @@ namespace ME.APP
                             // The helper fills fresh layouts through its out parameters, replacing
                             // the field values. Their children are then moved into the page's own
                             // stBox and stBoxVowels.
-                            MEGenerateTextboxHelper.GenerateTextbox(generatedWord, out oStackLayoutTextBoxes, out oStackLayoutVowels);
+                            MEGenerateTextboxHelper.GenerateTextbox(generatedWord, out textBoxes, out vowelBoxes);
                             // ToList takes a snapshot, so the loop does not walk a child
                             // collection that may change while views are re-parented.
-                            foreach (var view in oStackLayoutTextBoxes.Children.ToList())
+                            foreach (var view in textBoxes.Children.ToList())
                             {
                                 stBox.Children.Add(view);                          
                             }
-                            foreach (var view in oStackLayoutVowels.Children.ToList())
+                            foreach (var view in vowelBoxes.Children.ToList())
                             {
                                 stBoxVowels.Children.Add(view);                              
                             }
@@ -263,14 +262,14 @@ namespace ME.APP
                             GlobalConstants.vowelBoxes = stBoxVowels;
                             // After this, the fields point at the on-screen layouts, so the
                             // "Check" branch reads the entries the player actually filled in.
-                            oStackLayoutTextBoxes = GlobalConstants.textBoxes;
-                            oStackLayoutVowels = GlobalConstants.vowelBoxes;
+                            textBoxes = GlobalConstants.textBoxes;
+                            vowelBoxes = GlobalConstants.vowelBoxes;
                         }
                         else
                         {
                             etEvenOdd.TextColor = Color.Red;
                             etEvenOdd.BackgroundColor = Color.White;
-                            DisplayAlert("", SFMessageGenerator.MessageGenerator(0, 3), "OK");
+                            DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Fail, (int)ErrorMessages.TryAgainMsg), "OK");
                         }
                     }
                     else
@@ -280,78 +279,75 @@ namespace ME.APP
                 }
                 else
                 {
-                    etWordColor = "";
-                    etVowelColor = "";
+                    wordColors = "";
+                    vowelColors = "";
                     digitalNumbers.Clear();
 
-                    bool fieldsEmpty = false;
+                    bool isEntryEmpty = false;
 
                     // This call runs before the loops below because they read each entry's
                     // TextColor. That color is the only signal of a wrong answer this method uses.
-                    MEGenerateTextboxHelper.CheckingResult(oStackLayoutTextBoxes, oStackLayoutVowels); //validation
+                    MEGenerateTextboxHelper.CheckingResult(textBoxes, vowelBoxes); //validation
 
-                    foreach (Entry et in oStackLayoutTextBoxes.Children)
+                    foreach (Entry et in textBoxes.Children)
                     {
                         // Color.ToString produces text such as "[Color: A=1, R=1, G=0, B=0]".
                         // Joining the colors lets a single Contains("R=1") test below detect any
                         // entry whose text has full red.
-                        etWordColor = etWordColor + et.TextColor + " ";
+                        wordColors = wordColors + et.TextColor + " ";
 
                         // Each entry's Placeholder holds a number that is parsed and collected for
                         // the equation. A non-numeric placeholder would throw and land in the
                         // catch below.
-                        int x = Convert.ToInt32(et.Placeholder);
-                        digitalNumbers.Add(Convert.ToDouble(x));
+                        digitalNumbers.Add(Convert.ToInt32(et.Placeholder));
 
                         // The loop stops at the first empty entry. digitalNumbers is then only
-                        // partly filled, but it is not used because fieldsEmpty blocks the
+                        // partly filled, but it is not used because isEntryEmpty blocks the
                         // equation step.
-                        if (string.IsNullOrEmpty(et.Text) && !fieldsEmpty)
+                        if (string.IsNullOrEmpty(et.Text) && !isEntryEmpty)
                         {
                             DisplayAlert("", "Please fill all fields for letters", "Ok");
-                            fieldsEmpty = true;
+                            isEntryEmpty = true;
                             break;
                         }
                     }
 
-                    foreach (Entry et in oStackLayoutVowels.Children)
+                    foreach (Entry et in vowelBoxes.Children)
                     {
-                        etVowelColor = etVowelColor + et.TextColor + " ";
+                        vowelColors = vowelColors + et.TextColor + " ";
 
-                        int x = Convert.ToInt32(et.Placeholder);
                         // Vowel numbers are appended after all the letter numbers, so the equation
                         // receives letters first and vowels second.
-                        digitalNumbers.Add(Convert.ToDouble(x));
+                        digitalNumbers.Add(Convert.ToInt32(et.Placeholder));
 
-                        if (string.IsNullOrEmpty(et.Text) && !fieldsEmpty)
+                        if (string.IsNullOrEmpty(et.Text) && !isEntryEmpty)
                         {
                             DisplayAlert("", "Please fill all fields for vowels", "Ok");
-                            fieldsEmpty = true;
+                            isEntryEmpty = true;
                             break;
                         }
                     }
 
                     // The equation is built only when no entry is red and no field is empty. A red
                     // entry without empty fields shows the failure message instead.
-                    if (!etWordColor.Contains("R=1") && !etVowelColor.Contains("R=1") && !fieldsEmpty)
+                    if (!wordColors.Contains("R=1") && !vowelColors.Contains("R=1") && !isEntryEmpty)
                     {
-                        string eq; 
-                        var answ = GenerateMathsExpression.GetExpression(digitalNumbers.Cast<Double>().ToList(), out eq);
+                        double equationValue = GenerateMathsExpression.GetExpression(digitalNumbers, out string expression);
 
                         // The answer is stored as text. OnSubmitClicked compares it with an exact
                         // string match, so the player must type the same form that ToString gives,
                         // for example "2.5".
-                        eqResult = answ.ToString();
-                        lbEquation.Text = eq;
+                        eqResult = equationValue.ToString();
+                        lbEquation.Text = expression;
                         btnCheck.IsVisible = false;
                         stEqua.IsVisible = true;
-                        DisplayAlert("", SFMessageGenerator.MessageGenerator(1, 0), "Ok");
-                        oStackLayoutTextBoxes.IsEnabled = false;
-                        oStackLayoutVowels.IsEnabled = false;
+                        DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Status, (int)ErrorMessages.AnswerRightMsg), "Ok");
+                        textBoxes.IsEnabled = false;
+                        vowelBoxes.IsEnabled = false;
                     }
-                    else if (!fieldsEmpty)
+                    else if (!isEntryEmpty)
                     {
-                        DisplayAlert("", SFMessageGenerator.MessageGenerator(0, 3), "OK");
+                        DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Fail, (int)ErrorMessages.TryAgainMsg), "OK");
                     }
                 }
             }
@@ -362,7 +358,7 @@ namespace ME.APP
 
         }
 
-        private async void OnSubmitClicked(object send, EventArgs e)
+        private async void OnSubmitClicked(object sender, EventArgs e)
         {
             try
             {
@@ -375,7 +371,7 @@ namespace ME.APP
                         await DisplayAlert("", "Please fill required details", "OK");
                         return;
                     }
-                    if (etAns.Text == eqResult.ToString())
+                    if (etAns.Text == eqResult)
                     {
                         etAns.TextColor = Color.Green;
                         etAns.BackgroundColor = Color.White;
@@ -392,11 +388,11 @@ namespace ME.APP
                                 // Points are stored in Application.Current.Properties as a string,
                                 // so they are parsed and written back as text. A value that cannot
                                 // be read resets to "0".
-                                int val = Convert.ToInt32((Application.Current.Properties["Points"]) as string);
-                                var email = (Application.Current.Properties["Email"]);
-                                Application.Current.Properties["Points"] = (val + etEvenOdd.Text.Length).ToString();
+                                int storedPoints = Convert.ToInt32(Application.Current.Properties["Points"] as string);
+                                var email = Application.Current.Properties["Email"];
+                                Application.Current.Properties["Points"] = (storedPoints + etEvenOdd.Text.Length).ToString();
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 Application.Current.Properties["Points"] = "0";
                             }
@@ -410,14 +406,14 @@ namespace ME.APP
 
                         }
 
-                        await DisplayAlert("", SFMessageGenerator.MessageGenerator(1, 0) + " you won " + etEvenOdd.Text.Length + " points", "Ok");
+                        await DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Status, (int)ErrorMessages.AnswerRightMsg) + " you won " + etEvenOdd.Text.Length + " points", "Ok");
                     }
                     else
                     {
                         etAns.TextColor = Color.Red;
                         etAns.BackgroundColor = Color.White;
 
-                        await DisplayAlert("", SFMessageGenerator.MessageGenerator(0, 3), "OK");
+                        await DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Fail, (int)ErrorMessages.TryAgainMsg), "OK");
                     }
                 }
                 else
@@ -425,15 +421,15 @@ namespace ME.APP
                     await DisplayAlert("", "Please check your Internet Connectivity", "OK");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "Cancel");
             }
         }
 
-        private void OnClicked(object sender, EventArgs e)
+        private void ShowAlphaHint_Tapped(object sender, EventArgs e)
         {
-            Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Navigation, new AlphabetReferencePage());
+            Navigation.PushPopupAsync(new AlphabetReferencePage());
         }
 
         private void OnNewWordClicked(object sender, EventArgs e)
@@ -457,8 +453,8 @@ namespace ME.APP
                 // GenerateTheWordView returns at its first await. The two IsEnabled lines below
                 // run before the new proverb has loaded.
                 GenerateTheWordView();
-                oStackLayoutTextBoxes.IsEnabled = true;
-                oStackLayoutVowels.IsEnabled = true;
+                textBoxes.IsEnabled = true;
+                vowelBoxes.IsEnabled = true;
             }
             catch (Exception)
             {
@@ -495,7 +491,7 @@ namespace ME.APP
 
         private void Settings_Clicked(object sender, EventArgs e)
         {
-            Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Navigation, new MEGameLevelPage());
+            Navigation.PushPopupAsync(new MEGameLevelPage());
         }
 
         private async void GameShow_Clicked(object sender, EventArgs e)

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ME.APP.Helper;
+using static Constants;
 using ME.APP.Model;
 using Plugin.Connectivity;
 using Xamarin.Forms;
@@ -20,10 +21,10 @@ namespace ME.APP
     {
         WordsModel words;
         private List<double> digitalNumbers = new List<double>();
-        WrapLayout oStackLayoutTextBoxes = new WrapLayout();
-        WrapLayout oStackLayoutVowels = new WrapLayout();
-        string etWordColor;
-        string etVowelColor;
+        WrapLayout textBoxes = new WrapLayout();
+        WrapLayout vowelBoxes = new WrapLayout();
+        string wordColors;
+        string vowelColors;
         string eqResult;
         bool canNavigate;
 
@@ -38,23 +39,21 @@ namespace ME.APP
             NavigationPage.SetBackButtonTitle(this, "");
             NavigationPage.SetHasBackButton(this, false);
 
-            // Only the page keeps the model; the parameter is cleared right after.
             words = receivedModel;
-            receivedModel = null;
 
             GenerateTheWordView();
 
-            TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += showHowtoPlay_Tapped;
-            stackHowToPlayHeading.GestureRecognizers.Add(tapGestureRecognizer);
+            TapGestureRecognizer howToPlayTap = new TapGestureRecognizer();
+            howToPlayTap.Tapped += showHowtoPlay_Tapped;
+            stackHowToPlayHeading.GestureRecognizers.Add(howToPlayTap);
 
-            TapGestureRecognizer tapGestureRecognizer1 = new TapGestureRecognizer();
-            tapGestureRecognizer1.Tapped += OnClicked;
-            imgAlphaHint.GestureRecognizers.Add(tapGestureRecognizer1);
+            TapGestureRecognizer alphaHintTap = new TapGestureRecognizer();
+            alphaHintTap.Tapped += ShowAlphaHint_Tapped;
+            imgAlphaHint.GestureRecognizers.Add(alphaHintTap);
 
-            TapGestureRecognizer tapGestureRecognizer2 = new TapGestureRecognizer();
-            tapGestureRecognizer2.Tapped += OnClicked;
-            imgVowelHint.GestureRecognizers.Add(tapGestureRecognizer2);
+            TapGestureRecognizer vowelHintTap = new TapGestureRecognizer();
+            vowelHintTap.Tapped += ShowAlphaHint_Tapped;
+            imgVowelHint.GestureRecognizers.Add(vowelHintTap);
         }
 
         #region Other Methods
@@ -85,8 +84,8 @@ namespace ME.APP
                 {
                     // Clears only the page's own WrapLayout fields. The boxes shown in stBox and
                     // stBoxVowels are cleared by OnNewWordClicked before it calls here.
-                    oStackLayoutTextBoxes.Children.Clear();
-                    oStackLayoutVowels.Children.Clear();
+                    textBoxes.Children.Clear();
+                    vowelBoxes.Children.Clear();
 
                     etSyn.Text = "";
                     etAns.Text = "";
@@ -98,7 +97,7 @@ namespace ME.APP
                     if (words == null)
                     {
                         GlobalConstants.IsWordCompleted = 0;
-                        await NavigationExtension.PushPopupAsync(Application.Current.MainPage.Navigation, new MELoadingPage(), true);
+                        await Application.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage(), true);
                         var randomWords = await Task.Run(() => MEWordBAL.GetRandomWord("", GlobalConstants.GameLevel, GlobalConstants.Variable_Email));
                         // Pops every popup, not only the loading page, so any other open popup
                         // closes too.
@@ -109,8 +108,8 @@ namespace ME.APP
                         }
                         else
                         {
-                            var ans1 = await Application.Current.MainPage.DisplayAlert("", "Please Reload ", "Reload", "Cancel");
-                            if (ans1)
+                            var reload = await Application.Current.MainPage.DisplayAlert("", "Please Reload ", "Reload", "Cancel");
+                            if (reload)
                             {
                                 // Retries by calling itself without await; return stops this call
                                 // from using the null words.
@@ -138,7 +137,7 @@ namespace ME.APP
                     await Navigation.PushModalAsync(new NavigationPage(new MEHome_InstructionsPage()));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "Cancel");
                 await PopupNavigation.PopAllAsync(true);
@@ -154,11 +153,11 @@ namespace ME.APP
         {
             try
             {
-                etWordColor = "";
-                etVowelColor = "";
+                wordColors = "";
+                vowelColors = "";
 
 
-                string synonym = words.CorrectAnswer.ToUpper();
+                string acceptedSynonyms = words.CorrectAnswer.ToUpper();
 
                 if (btnCheck.Text == "Submit")
                 {
@@ -167,7 +166,7 @@ namespace ME.APP
                     {
                         DisplayAlert("", "Please enter any Synonym", "OK");
                     }
-                    else if (!synonym.Split(',').Select(s => s.Trim()).Contains(etSyn.Text.ToUpper().Trim()))
+                    else if (!acceptedSynonyms.Split(',').Select(s => s.Trim()).Contains(etSyn.Text.ToUpper().Trim()))
                     {
                         DisplayAlert("", "Please enter correct Synonym", "OK");
                     }
@@ -182,13 +181,13 @@ namespace ME.APP
                         // The helper gives new layouts through out. Their children are then moved
                         // into the page's stBox and stBoxVowels; ToList copies the list first
                         // because adding a view to another parent changes the source collection.
-                        MEGenerateTextboxHelper.GenerateTextbox(etSyn.Text.ToUpper(), out oStackLayoutTextBoxes, out oStackLayoutVowels);
+                        MEGenerateTextboxHelper.GenerateTextbox(etSyn.Text.ToUpper(), out textBoxes, out vowelBoxes);
 
-                        foreach (View entry in oStackLayoutTextBoxes.Children.ToList())
+                        foreach (View entry in textBoxes.Children.ToList())
                         {
                             stBox.Children.Add(entry);
                         }
-                        foreach (View entry in oStackLayoutVowels.Children.ToList())
+                        foreach (View entry in vowelBoxes.Children.ToList())
                         {
                             stBoxVowels.Children.Add(entry);
                         }
@@ -198,85 +197,82 @@ namespace ME.APP
 
                         // From here the fields point at the layouts on screen, so the "Check" step
                         // reads and disables the boxes the player actually typed into.
-                        oStackLayoutTextBoxes = GlobalConstants.textBoxes;
-                        oStackLayoutVowels = GlobalConstants.vowelBoxes;
+                        textBoxes = GlobalConstants.textBoxes;
+                        vowelBoxes = GlobalConstants.vowelBoxes;
                         etSyn.IsEnabled = false;
                     }
                 }
                 else
                 {
-                    etWordColor = "";
-                    etVowelColor = "";
+                    wordColors = "";
+                    vowelColors = "";
                     digitalNumbers.Clear();
-                    bool isAnyNull = false;
+                    bool isEntryEmpty = false;
                     // The helper is expected to mark wrong entries by TextColor; the colour
                     // strings built below are searched for "R=1".
-                    MEGenerateTextboxHelper.CheckingResult(oStackLayoutTextBoxes, oStackLayoutVowels);
+                    MEGenerateTextboxHelper.CheckingResult(textBoxes, vowelBoxes);
 
-                    foreach (Entry txt in oStackLayoutTextBoxes.Children)
+                    foreach (Entry txt in textBoxes.Children)
                     {
-                        etWordColor = etWordColor + txt.TextColor.ToString() + " ";
+                        wordColors = wordColors + txt.TextColor.ToString() + " ";
                         // The number taken for the equation comes from the box Placeholder, not
                         // from what the player typed. A Placeholder that is not an integer throws,
                         // and the catch shows the generic alert.
-                        int cc = Convert.ToInt32(txt.Placeholder);
-                        digitalNumbers.Add(Convert.ToDouble(cc));
-                        // The loop stops at the first empty box. Because of isAnyNull, the vowel
+                        digitalNumbers.Add(Convert.ToInt32(txt.Placeholder));
+                        // The loop stops at the first empty box. Because of isEntryEmpty, the vowel
                         // loop only adds colours and numbers and shows no second alert.
-                        if (string.IsNullOrEmpty(txt.Text) && !isAnyNull)
+                        if (string.IsNullOrEmpty(txt.Text) && !isEntryEmpty)
                         {
                             DisplayAlert("", "Please fill all fields for letters", "Ok");
-                            isAnyNull = true;
+                            isEntryEmpty = true;
                             break;
                         }
                     }
-                    foreach (Entry txt in oStackLayoutVowels.Children)
+                    foreach (Entry txt in vowelBoxes.Children)
                     {
-                        etVowelColor = etVowelColor + txt.TextColor.ToString() + " ";
-                        int dd = Convert.ToInt32(txt.Placeholder);
-                        digitalNumbers.Add(Convert.ToDouble(dd));
-                        if (string.IsNullOrEmpty(txt.Text) && !isAnyNull)
+                        vowelColors = vowelColors + txt.TextColor.ToString() + " ";
+                        digitalNumbers.Add(Convert.ToInt32(txt.Placeholder));
+                        if (string.IsNullOrEmpty(txt.Text) && !isEntryEmpty)
                         {
                             DisplayAlert("", "Please fill all fields for vowels", "Ok");
-                            isAnyNull = true;
+                            isEntryEmpty = true;
                             break;
                         }
                     }
                     // "R=1" in a colour string means a red channel of 1, so a red (wrong) box
                     // blocks the equation. The equation is built only when no box is red and none
                     // is empty.
-                    if (!etWordColor.Contains("R=1") && !etVowelColor.Contains("R=1") && isAnyNull == false)
+                    if (!wordColors.Contains("R=1") && !vowelColors.Contains("R=1") && !isEntryEmpty)
                     {
-                        string test;
-                        var result = GenerateMathsExpression.GetExpression(digitalNumbers.Cast<double>().ToList(), out test);
+                        double equationValue = GenerateMathsExpression.GetExpression(digitalNumbers, out string expression);
 
                         // The answer is kept as text, and OnSubmitClicked compares it as an exact
                         // string, so "7" is not equal to "7.0".
-                        eqResult = result.ToString();
-                        lbEquation.Text = test;
+                        eqResult = equationValue.ToString();
+                        lbEquation.Text = expression;
                         btnCheck.IsVisible = false;
 
                         stEqua.IsVisible = true;
-                        DisplayAlert("", SFMessageGenerator.MessageGenerator(1, 0), "OK");
-                        oStackLayoutTextBoxes.IsEnabled = false;
-                        oStackLayoutVowels.IsEnabled = false;
+                        DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Status, (int)ErrorMessages.AnswerRightMsg), "OK");
+                        textBoxes.IsEnabled = false;
+                        vowelBoxes.IsEnabled = false;
                     }
                     else
                     {
-                        if (!isAnyNull)
+                        if (!isEntryEmpty)
                         {
-                            DisplayAlert("", SFMessageGenerator.MessageGenerator(0, 3), "OK");
+                            DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Fail, (int)ErrorMessages.TryAgainMsg), "OK");
                         }
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "Cancel");
             }
 
         }
-        private async void OnSubmitClicked(object send, EventArgs e)
+        private async void OnSubmitClicked(object sender, EventArgs e)
         {
             try
             {
@@ -286,7 +282,7 @@ namespace ME.APP
                     {
                         await DisplayAlert("", "Please Enter the Value", "Ok");
                     }
-                    else if (etAns.Text == eqResult.ToString())
+                    else if (etAns.Text == eqResult)
                     {
                         etAns.TextColor = Color.Green;
                         etAns.BackgroundColor = Color.White;
@@ -295,7 +291,7 @@ namespace ME.APP
                         GlobalConstants.IsWordCompleted = 2;
                         // The points are the length of the synonym, as saved to the server and
                         // shown in the message.
-                        GlobalConstants.Points = GlobalConstants.Points + etSyn.Text.Length;
+                        GlobalConstants.Points += etSyn.Text.Length;
 
                         if (Application.Current.Properties.ContainsKey("Points"))
                         {
@@ -303,16 +299,15 @@ namespace ME.APP
                             {
                                 // If the "Points" value is not a string, "as" gives null and
                                 // Convert.ToInt32 returns 0, so the count starts again from zero.
-                                var score_s = Application.Current.Properties["Points"] as string;
-                                int score = Convert.ToInt32(score_s);
-                                score = score + etSyn.Text.Length;
+                                int score = Convert.ToInt32(Application.Current.Properties["Points"] as string);
+                                score += etSyn.Text.Length;
 
                                 var emailId = Application.Current.Properties["Email"] as string;
                                 // Next Round is unlocked before the server call. If that call
                                 // throws, the outer catch tells the player, who can still move on.
                                 canNavigate = true;
                                 btnNextRound.Opacity = 1;
-                                await Task.Run(() => MEWordBAL.UpdateGameSynonymPoints(emailId, words.WordID.ToString(), words.WordLevel.ToString(), etSyn.Text.Trim().Length.ToString(), "true"));
+                                await Task.Run(() => MEWordBAL.UpdateGameSynonymPoints(emailId, words.WordID.ToString(), words.WordLevel, etSyn.Text.Trim().Length.ToString(), "true"));
                                 // The stored points change only after the server update has
                                 // returned without error.
                                 Application.Current.Properties["Points"] = score.ToString();
@@ -326,7 +321,7 @@ namespace ME.APP
                         {
                             Application.Current.Properties["Points"] = "0";
                         }
-                        await DisplayAlert("", SFMessageGenerator.MessageGenerator(1, 0) + " you won " + etSyn.Text.Trim().Length.ToString() + " points", "Ok");
+                        await DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Status, (int)ErrorMessages.AnswerRightMsg) + " you won " + etSyn.Text.Trim().Length.ToString() + " points", "Ok");
 
                     }
                     else
@@ -341,15 +336,15 @@ namespace ME.APP
                     await DisplayAlert("", "Please check your Internet Connectivity", "OK");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 await DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "Cancel");
             }
         }
 
-        private void OnClicked(object sender, EventArgs e)
+        private void ShowAlphaHint_Tapped(object sender, EventArgs e)
         {
-            NavigationExtension.PushPopupAsync(Navigation, new AlphabetReferencePage(), true);
+            Navigation.PushPopupAsync(new AlphabetReferencePage(), true);
         }
         /// <summary>
         /// Resets the screen for a fresh word. Setting words to null makes GenerateTheWordView
@@ -373,15 +368,15 @@ namespace ME.APP
                 etAns.TextColor = Color.Black;
                 etAns.BackgroundColor = Color.White;
                 etSyn.IsEnabled = true;
-                Helper.GlobalConstants.IsWordCompleted = 0;
+                GlobalConstants.IsWordCompleted = 0;
 
                 words = null;
                 GenerateTheWordView();
                 // Runs before the fetch finishes, because GenerateTheWordView is not awaited.
-                oStackLayoutTextBoxes.IsEnabled = true;
-                oStackLayoutVowels.IsEnabled = true;
+                textBoxes.IsEnabled = true;
+                vowelBoxes.IsEnabled = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 DisplayAlert("", "Sorry! We are unable to connect the server at this moment (or) Please check your internet connection", "Cancel");
             }
@@ -407,8 +402,8 @@ namespace ME.APP
             }
             else
             {
-                var ans1 = await Application.Current.MainPage.DisplayAlert("", "Please Reload ", "Reload", "Cancel");
-                if (ans1)
+                var reload = await Application.Current.MainPage.DisplayAlert("", "Please Reload ", "Reload", "Cancel");
+                if (reload)
                 {
                     GenerateTheWordView();
                 }

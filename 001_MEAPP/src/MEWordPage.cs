@@ -20,10 +20,10 @@ namespace ME.APP
     {
         WordsModel words;
         List<double> digitalNumbers = new List<double>();
-        WrapLayout oStackLayoutTextBoxes = new WrapLayout();
-        WrapLayout oStackLayoutVowels = new WrapLayout();
+        WrapLayout textBoxes = new WrapLayout();
+        WrapLayout vowelBoxes = new WrapLayout();
 
-        string etWordColor, etVowelColor;
+        string wordColors, vowelColors;
         string eqResult;
         bool canNavigate;
         public MEWordPage()
@@ -36,25 +36,25 @@ namespace ME.APP
             lblGeneratedWord.HorizontalTextAlignment = TextAlignment.Center;
             lblGeneratedWord.VerticalTextAlignment = TextAlignment.Center;
             GenerateTheWordView();
-            var gestureRecognizer1 = new TapGestureRecognizer();
-            gestureRecognizer1.Tapped += showHowtoPlay_Tapped;
-            stackHowToPlayHeading.GestureRecognizers.Add(gestureRecognizer1);
+            var howToPlayTap = new TapGestureRecognizer();
+            howToPlayTap.Tapped += showHowtoPlay_Tapped;
+            stackHowToPlayHeading.GestureRecognizers.Add(howToPlayTap);
 
-            var gestureRecognizer = new TapGestureRecognizer();
-            gestureRecognizer.Tapped += ShowAlphaHint_Tapped;
-            imgAlphaHint.GestureRecognizers.Add(gestureRecognizer);
+            var alphaHintTap = new TapGestureRecognizer();
+            alphaHintTap.Tapped += ShowAlphaHint_Tapped;
+            imgAlphaHint.GestureRecognizers.Add(alphaHintTap);
 
-            var oTapGestureRecognizer = new TapGestureRecognizer();
-            oTapGestureRecognizer.Tapped += ShowAlphaHint_Tapped;
-            imgVowelHint.GestureRecognizers.Add(oTapGestureRecognizer);
+            var vowelHintTap = new TapGestureRecognizer();
+            vowelHintTap.Tapped += ShowAlphaHint_Tapped;
+            imgVowelHint.GestureRecognizers.Add(vowelHintTap);
 
         }
         protected override void OnAppearing()
         {
             // Re-enable the entry layouts when the page shows again, since a correct check
             // disables them.
-            oStackLayoutTextBoxes.IsEnabled = true;
-            oStackLayoutVowels.IsEnabled = true;
+            textBoxes.IsEnabled = true;
+            vowelBoxes.IsEnabled = true;
             lblGeneratedWord.HorizontalTextAlignment = TextAlignment.Center;
             lblGeneratedWord.VerticalTextAlignment = TextAlignment.Center;
             base.OnAppearing();
@@ -89,39 +89,38 @@ namespace ME.APP
                     // fetches. It is re-enabled after a successful load or in the catch.
                     btnNewWord.IsEnabled = false;
                     
-                    string sGeneratedWord = "";
-                    oStackLayoutTextBoxes.Children.Clear();
-                    oStackLayoutVowels.Children.Clear();
+                    textBoxes.Children.Clear();
+                    vowelBoxes.Children.Clear();
                     // Clear the completion flag before fetching, so a half-loaded word never
                     // counts as completed.
                     GlobalConstants.IsWordCompleted = 0;
                     // The loading popup is pushed on the main page's navigation; PopAllAsync
                     // removes every open popup, not only this one.
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(App.Current.MainPage.Navigation, new MELoadingPage(), true);
+                    await App.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage(), true);
                     string result = await Task.Run(() => MEWordBAL.GetRandomWord("",GlobalConstants.GameLevel,GlobalConstants.Variable_Email));
                     await PopupNavigation.PopAllAsync();
                     //Word Selection & Generating text boxes
-                    if (!(result == null)&& !result.Contains("Record not found"))
+                    if (result != null && !result.Contains("Record not found"))
                     {
                         words = JsonConvert.DeserializeObject<WordsModel>(result);
-                        sGeneratedWord = words.Word.ToUpper();
-                        lblGeneratedWord.Text = sGeneratedWord;
+                        string generatedWord = words.Word.ToUpper();
+                        lblGeneratedWord.Text = generatedWord;
                         lblGeneratedWord.HorizontalTextAlignment = TextAlignment.Center;
                         lblGeneratedWord.VerticalTextAlignment = TextAlignment.Center;
                         lblWordMeaning.Text = "Meaning : " + words.Meaning;
                         // GenerateTextbox hands back newly built layouts through the out
                         // parameters, replacing the two fields. Their children are then moved onto
                         // the on-screen stBox and stBoxVowels.
-                        MEGenerateTextboxHelper.GenerateTextbox(sGeneratedWord, out oStackLayoutTextBoxes, out oStackLayoutVowels);
+                        MEGenerateTextboxHelper.GenerateTextbox(generatedWord, out textBoxes, out vowelBoxes);
                         lblGameProgress.Text = words.CompletedWordCount.ToString() + " out of " + words.TotalWordCount.ToString();
                         // Adding a view to another layout removes it from its current parent, so
                         // the children are copied with ToList first; iterating the live collection
                         // would change it mid-loop.
-                        foreach (var child in oStackLayoutTextBoxes.Children.ToList())
+                        foreach (var child in textBoxes.Children.ToList())
                         {
                             stBox.Children.Add(child);
                         }
-                        foreach (var child in oStackLayoutVowels.Children.ToList())
+                        foreach (var child in vowelBoxes.Children.ToList())
                         {
                             stBoxVowels.Children.Add(child);
                         }
@@ -130,8 +129,8 @@ namespace ME.APP
                         // Point the fields at the on-screen layouts, so btnCheck_Clicked and
                         // OnAppearing read and toggle the entries the player actually types into,
                         // not the emptied temporary layouts.
-                        oStackLayoutTextBoxes = GlobalConstants.textBoxes;
-                        oStackLayoutVowels = GlobalConstants.vowelBoxes;
+                        textBoxes = GlobalConstants.textBoxes;
+                        vowelBoxes = GlobalConstants.vowelBoxes;
                         btnNewWord.IsEnabled = true;
                     }
                     else
@@ -140,7 +139,7 @@ namespace ME.APP
 
                         // Reload starts a fresh fetch, not awaited; this call returns right after
                         // starting it.
-                        if (ans == true)
+                        if (ans)
                             GenerateTheWordView();
                         else
                             await Navigation.PushModalAsync(new NavigationPage(new MEHome_InstructionsPage()));
@@ -164,63 +163,60 @@ namespace ME.APP
         {
             try
             {
-                etVowelColor = "";
-                etWordColor = "";
+                vowelColors = "";
+                wordColors = "";
                 digitalNumbers.Clear();
-                bool IsEntryEmpty = false;
-                MEGenerateTextboxHelper.CheckingResult(oStackLayoutTextBoxes, oStackLayoutVowels);
-                foreach (Entry oEntry in oStackLayoutTextBoxes.Children)
+                bool isEntryEmpty = false;
+                MEGenerateTextboxHelper.CheckingResult(textBoxes, vowelBoxes);
+                foreach (Entry oEntry in textBoxes.Children)
                 {
-                    etWordColor = etWordColor + oEntry.TextColor.ToString() + " ";
+                    wordColors = wordColors + oEntry.TextColor.ToString() + " ";
                     // Each entry's Placeholder must hold an integer. Letter values are added
                     // first, then vowel values, and that order is the order GetExpression
                     // receives. A non-numeric placeholder throws and lands in the catch below.
-                    int ch = Convert.ToInt32(oEntry.Placeholder);
-                    digitalNumbers.Add(Convert.ToDouble(ch));
+                    digitalNumbers.Add(Convert.ToInt32(oEntry.Placeholder));
                     if (String.IsNullOrEmpty(oEntry.Text))
                     {
-                        if (IsEntryEmpty == false)
+                        if (!isEntryEmpty)
                         {
                             DisplayAlert("", "Please fill all fields for letters", "Ok");
-                            IsEntryEmpty = true;
+                            isEntryEmpty = true;
                         }
                         // Stop at the first empty letter box, so digitalNumbers may be partial;
                         // the equation is only built when no box is empty.
                         break;
                     }
                 }
-                foreach (Entry oEntry in oStackLayoutVowels.Children)
+                foreach (Entry oEntry in vowelBoxes.Children)
                 {
-                    etVowelColor = etVowelColor + oEntry.TextColor.ToString() + " ";
-                    int ch = Convert.ToInt32(oEntry.Placeholder);
-                    digitalNumbers.Add(Convert.ToDouble(ch));
+                    vowelColors = vowelColors + oEntry.TextColor.ToString() + " ";
+                    digitalNumbers.Add(Convert.ToInt32(oEntry.Placeholder));
                     // If a letter box was already empty, this loop still runs but shows no second
                     // alert.
-                    if (String.IsNullOrEmpty(oEntry.Text) && IsEntryEmpty == false)
+                    if (String.IsNullOrEmpty(oEntry.Text) && !isEntryEmpty)
                     {
                         DisplayAlert("", "Please fill all fields for vowels", "Ok");
-                        IsEntryEmpty = true;
+                        isEntryEmpty = true;
                         break;
                     }
                 }
                 // CheckingResult runs first, and the entry colors it leaves are read back through
                 // Color.ToString. Any entry whose text contains "R=1" (a full red component)
                 // blocks the equation.
-                if (!etWordColor.Contains("R=1") && !etVowelColor.Contains("R=1") && IsEntryEmpty == false)
+                if (!wordColors.Contains("R=1") && !vowelColors.Contains("R=1") && !isEntryEmpty)
                 {
-                    string mathsExp = "";
-                    var Maths = GenerateMathsExpression.GetExpression(digitalNumbers.Cast<double>().ToList<double>(), out mathsExp);
+                    double equationValue = GenerateMathsExpression.GetExpression(digitalNumbers, out string expression);
                     // Kept as a string because the answer check compares text exactly, so the
                     // player must type the same form ToString produces.
-                    eqResult = Maths.ToString();
-                    lbEquation.Text = mathsExp;
+                    eqResult = equationValue.ToString();
+                    lbEquation.Text = expression;
                     btnCheck.IsVisible = false;
                     stEqua.IsVisible = true;
                     DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Status , (int)ErrorMessages.AnswerRightMsg), "Ok");
-                    oStackLayoutTextBoxes.IsEnabled = false;
-                    oStackLayoutVowels.IsEnabled = false;
+                    textBoxes.IsEnabled = false;
+                    vowelBoxes.IsEnabled = false;
                 }
-                else if (IsEntryEmpty == false)
+                else if (!isEntryEmpty)
                 {
                     DisplayAlert("", SFMessageGenerator.MessageGenerator((int)Tasks.Fail , (int)ErrorMessages.TryAgainMsg), "OK");
                 }
@@ -232,7 +228,7 @@ namespace ME.APP
             }
 
         }
-        async void OnSubmitClicked(object send, EventArgs e)
+        async void OnSubmitClicked(object sender, EventArgs e)
         {
             try
             {
@@ -242,7 +238,7 @@ namespace ME.APP
                     {
                         await DisplayAlert("", "Please Enter the Value", "Ok");
                     }
-                    else if (etAns.Text == eqResult.ToString())
+                    else if (etAns.Text == eqResult)
                     {
                         etAns.TextColor = Color.Green;
                         etAns.BackgroundColor = Color.White;
@@ -267,7 +263,7 @@ namespace ME.APP
                                 var email = Application.Current.Properties["Email"] as string;
                                 // The server update runs off the UI thread; its response is not
                                 // inspected, and its failure goes on to the outer catch.
-                                var responseWordPoints = await Task.Run(() => MEWordBAL.UpdateGameWordPoints(email, words.WordID.ToString(), words.WordLevel, words.Word.Length.ToString(),"true"));
+                                await Task.Run(() => MEWordBAL.UpdateGameWordPoints(email, words.WordID.ToString(), words.WordLevel, words.Word.Length.ToString(),"true"));
                             }
                             catch (FormatException)
                             {
@@ -315,10 +311,10 @@ namespace ME.APP
                 if (canNavigate)
                 {
                     bool ans = await DisplayAlert("", "New word will loose word complete sequence, will you continue game", "New word", "Cancel");
-                    if (ans == true)
+                    if (ans)
                     {
-                        (this.stBox.Children)?.Clear();
-                    (this.stBoxVowels.Children)?.Clear();
+                        stBox.Children.Clear();
+                        stBoxVowels.Children.Clear();
                    
                     btnCheck.IsVisible = true;
                     stEqua.IsVisible = false;
@@ -335,8 +331,8 @@ namespace ME.APP
                 }
                 else
                 {
-                    (this.stBox.Children)?.Clear();
-                    (this.stBoxVowels.Children)?.Clear();
+                    stBox.Children.Clear();
+                    stBoxVowels.Children.Clear();
 
                     btnCheck.IsVisible = true;
                     stEqua.IsVisible = false;
@@ -384,7 +380,7 @@ namespace ME.APP
             {
                 bool ans = await App.Current.MainPage.DisplayAlert("", "Please Reload ", "Reload", "Cancel");
 
-                if (ans == true)
+                if (ans)
                     GenerateTheWordView();
                 else
                     await Navigation.PushModalAsync(new NavigationPage(new MEHome_InstructionsPage()));

@@ -147,9 +147,8 @@ namespace ME.APP
                     await Application.Current.MainPage.DisplayAlert("", "Please check your Internet Connectivity", "OK");
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                _ = e;
                 await PopupNavigation.PopAllAsync(true);
                 await Application.Current.MainPage.DisplayAlert("", "Please try again", "OK");
             }
@@ -174,9 +173,8 @@ namespace ME.APP
                 etCountry.Text = receivedData.Country;
                 etPincode.Text = receivedData.Pincode;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                _ = e;
                 await Application.Current.MainPage.DisplayAlert("", "Please try again", "OK");
             }
         }

@@ -23,7 +23,7 @@ namespace ME.APP
     public partial class MEHome_InstructionsPage : ContentPage
     {
         
-        double actuvalPrice = 5.99;
+        double actualPrice = 5.99;
         double currencyRate = 1;
         Position savedPosition;
         double offerPrice = 0.0;
@@ -50,10 +50,7 @@ namespace ME.APP
                     bool isPaid = false;
                     if (Xamarin.Forms.Application.Current.Properties.ContainsKey("IsPaymentCompleted"))
                     {
-                        if (Xamarin.Forms.Application.Current.Properties.ContainsKey("IsPaymentCompleted"))
-                        {
-                            isPaid = Convert.ToBoolean(Xamarin.Forms.Application.Current.Properties["IsPaymentCompleted"] as string);
-                        }
+                        isPaid = Convert.ToBoolean(Xamarin.Forms.Application.Current.Properties["IsPaymentCompleted"] as string);
                     }
                     if (!isPaid)
                     {
@@ -63,10 +60,10 @@ namespace ME.APP
                             {
                                 client.BaseAddress = new Uri("http://api.timezonedb.com/v2/get-time-zone");
                                 string requestUri = "?key=YOUR_TIMEZONEDB_API_KEY&format=json&by=zone&zone=Asia/Kolkata";
-                                HttpResponseMessage respnsemsg = client.GetAsync(requestUri).Result;
-                                string responseJson = respnsemsg.Content.ReadAsStringAsync().Result;
-                                CustomisedDate dummyModel = Newtonsoft.Json.JsonConvert.DeserializeObject<CustomisedDate>(responseJson);
-                                todayDate = Convert.ToDateTime(dummyModel.formatted);
+                                HttpResponseMessage response = client.GetAsync(requestUri).Result;
+                                string responseJson = response.Content.ReadAsStringAsync().Result;
+                                CustomisedDate serverTime = Newtonsoft.Json.JsonConvert.DeserializeObject<CustomisedDate>(responseJson);
+                                todayDate = Convert.ToDateTime(serverTime.formatted);
                             }
                             catch (Exception)
                             {
@@ -132,23 +129,22 @@ namespace ME.APP
                     string token = Xamarin.Forms.Application.Current.Properties["Token"] as string;
                     StartGame = false;
                     await Xamarin.Forms.Application.Current.MainPage.Navigation.PushPopupAsync(new MELoadingPage());
-                    string resultJson = String.Empty;
-                    resultJson = await Task.Run(() => UserSubscriptionDetails.GetUserSubscriptionDetails(email, token));
+                    string resultJson = await Task.Run(() => UserSubscriptionDetails.GetUserSubscriptionDetails(email, token));
                     if (resultJson != null)
                     {
-                        ME.APP.Model.UserSubscriptionModel resultjsonArray = Newtonsoft.Json.JsonConvert.DeserializeObject<ME.APP.Model.UserSubscriptionModel>(resultJson);
-                        if (string.IsNullOrEmpty(resultjsonArray.Message))
+                        ME.APP.Model.UserSubscriptionModel subscription = Newtonsoft.Json.JsonConvert.DeserializeObject<ME.APP.Model.UserSubscriptionModel>(resultJson);
+                        if (string.IsNullOrEmpty(subscription.Message))
                         {
-                            if (resultjsonArray.EndDate >= todayDate.Date)
+                            if (subscription.EndDate >= todayDate.Date)
                             {
                                 StartGame = true;
-                                Xamarin.Forms.Application.Current.Properties["MEPaymentID"] = resultjsonArray.PaymentID;
-                                if (!string.IsNullOrEmpty(resultjsonArray.PaymentID))
+                                Xamarin.Forms.Application.Current.Properties["MEPaymentID"] = subscription.PaymentID;
+                                if (!string.IsNullOrEmpty(subscription.PaymentID))
                                 {
                                     Xamarin.Forms.Application.Current.Properties["IsPaymentCompleted"] = "true";
                                     btnSubscribe.IsVisible = false;
                                 }
-                                Xamarin.Forms.Application.Current.Properties["SubscriptionExpiry"] = resultjsonArray.EndDate.ToString();
+                                Xamarin.Forms.Application.Current.Properties["SubscriptionExpiry"] = subscription.EndDate.ToString();
                             }
                             else
                             {
@@ -192,7 +188,7 @@ namespace ME.APP
                     }
                     else
                     {
-                        if (Device.RuntimePlatform == "Android" && purchase.ProductId != null && purchase.PurchaseToken != null)
+                        if (Device.RuntimePlatform == Device.Android && purchase.ProductId != null && purchase.PurchaseToken != null)
                         {
                             await CrossInAppBilling.Current.ConsumePurchaseAsync(purchase.ProductId, purchase.PurchaseToken);
                         }
@@ -260,7 +256,7 @@ namespace ME.APP
         {
             try
             {
-                UserSubscriptionPayment resultJson = new UserSubscriptionPayment();
+                UserSubscriptionPayment payment = new UserSubscriptionPayment();
                 Application.Current.Properties["IsPaymentCompleted"] = "true";
                 string Email = Application.Current.Properties["Email"] as string;
                 Application.Current.Properties["SubscriptionExpiry"] = todayDate.AddYears(100).ToString();
@@ -269,9 +265,9 @@ namespace ME.APP
                 var result = await Task.Run(() => UserSubscriptionPaymentBAL.InsertUserSubscriptionDetails(Email, "india"));
                 if (result != null)
                 {
-                    resultJson = Newtonsoft.Json.JsonConvert.DeserializeObject<UserSubscriptionPayment>(result);
+                    payment = Newtonsoft.Json.JsonConvert.DeserializeObject<UserSubscriptionPayment>(result);
                 }
-                var result1 = await Task.Run(() => UserSubscriptionPaymentBAL.UpdateUserSubscriptionDetails(Convert.ToInt32(resultJson.UserPurchaseID), true, purchaseID));
+                var result1 = await Task.Run(() => UserSubscriptionPaymentBAL.UpdateUserSubscriptionDetails(payment.UserPurchaseID, true, purchaseID));
                 if (result1 != null)
                 {
                     if (result1.Contains("Successfully"))

@@ -34,7 +34,7 @@ namespace ME.APP
             {
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    if (CanProcesss())
+                    if (CanProcess())
                     {
                         string Email = Application.Current.Properties["Email"] as string;
                         string Token = Application.Current.Properties["Token"] as string;
@@ -42,21 +42,21 @@ namespace ME.APP
                         // The service call runs on a worker thread. After the await, execution
                         // resumes on the UI context, which is why the label can be updated in the
                         // branches that follow.
-                        var getChangePassword = await Task.Run(async () => await AuthenticationBAL.ChangePassword(Email, etOldPassword.Text, etNewPassword.Text, etConfirmNewPassword.Text, Token));
+                        var reply = await Task.Run(() => AuthenticationBAL.ChangePassword(Email, etOldPassword.Text, etNewPassword.Text, etConfirmNewPassword.Text, Token));
                         // A null or empty reply is treated as success. Any other reply that
                         // matches neither phrase below asks the user to try again.
-                        if (string.IsNullOrEmpty(getChangePassword))
+                        if (string.IsNullOrEmpty(reply))
                         {
                             await DisplayAlert("", "You have Changed your password", "OK");
                             messageLabel.Text = "You have Changed your password";
                             messageLabel.TextColor = Color.Black;
                         }
-                        else if (getChangePassword.Contains("Password must have"))
+                        else if (reply.Contains("Password must have"))
                         {
                             messageLabel.Text = "Password must have minimum six and least 1 small, 1 capital, 1 number, and 1 special symbol";
                             messageLabel.TextColor = Color.Red;
                         }
-                        else if (getChangePassword.Contains("Incorrect password"))
+                        else if (reply.Contains("Incorrect password"))
                         {
                             messageLabel.Text = "Old password is incorrect";
                             messageLabel.TextColor = Color.Red;
@@ -96,7 +96,7 @@ namespace ME.APP
         /// Returns true only when no check produced a message. The checks run in order and stop at
         /// the first failure, so the user sees one error at a time.
         /// </summary>
-        bool CanProcesss()
+        bool CanProcess()
         {
             errorMessage = string.Empty;
             // The previous message is cleared before the checks run.
@@ -130,10 +130,7 @@ namespace ME.APP
                 errorMessage += "Confirm password must have minimum 6 letters with 1 lowercase, 1 uppercase, 1 number and 1 special character";
             }
 
-            if (errorMessage == "")
-                return true;
-            else
-                return false;
+            return errorMessage == "";
         }
     }
 

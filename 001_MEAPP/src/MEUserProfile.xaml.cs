@@ -118,8 +118,8 @@ namespace ME.APP
                         {
                             etEMail.Text = email;
                             // Null names become empty strings so the entries never hold null.
-                            etFirstName.Text = data.FirstName != null ? data.FirstName : string.Empty;
-                            etLastName.Text = data.LastName != null ? data.LastName : string.Empty;
+                            etFirstName.Text = data.FirstName ?? string.Empty;
+                            etLastName.Text = data.LastName ?? string.Empty;
                             if (string.IsNullOrEmpty(data.Gender))
                             {
                                 data.Gender = "Please Select Gender";
@@ -155,8 +155,7 @@ namespace ME.APP
         void pickerGender_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Assumes SelectedIndex is valid; a change to -1 would make this indexer throw.
-            string selectedItem = pickerGender.Items[pickerGender.SelectedIndex];
-            genderValue = selectedItem;
+            genderValue = pickerGender.Items[pickerGender.SelectedIndex];
         }
 
 

@@ -21,7 +21,7 @@ namespace ME.APP
         /// are open. The XAML opens the WORDS section first, so WordsActive starts true.
         /// </summary>
         bool WordsActive = true;
-        bool SynonsActive;
+        bool SynonymsActive;
         bool AntonymsActive;
         /// <summary>
         /// Prefix for the completed-count label. For example, a count of 12 shows as "COMPLETED
@@ -52,7 +52,7 @@ namespace ME.APP
             stNovice.GestureRecognizers.Add(tapGestureRecognizer4);
 
             var tapGestureRecognizer5 = new TapGestureRecognizer();
-            tapGestureRecognizer5.Tapped += ConpetentTap_Tapped;
+            tapGestureRecognizer5.Tapped += CompetentTap_Tapped;
             stCompetent.GestureRecognizers.Add(tapGestureRecognizer5);
 
             var tapGestureRecognizer6 = new TapGestureRecognizer();
@@ -76,7 +76,7 @@ namespace ME.APP
                 lblCompletedWords.Text = compWrds + userAllPoints.WordLevelExpertCompletedCount;
                 lblPointsValue.Text = userAllPoints.WordLevelExpertPoints.ToString();
             }
-            else if (SynonsActive)
+            else if (SynonymsActive)
             {
                 lblCompletedWords.Text = compWrds + userAllPoints.SynonymsLevelExpertCompletedCount;
                 lblPointsValue.Text = userAllPoints.SynonymsLevelExpertPoints.ToString();
@@ -94,18 +94,18 @@ namespace ME.APP
 
 
         }
-        void ConpetentTap_Tapped(object sender, EventArgs e)
+        void CompetentTap_Tapped(object sender, EventArgs e)
         {
-            CompenteMethod();
+            CompetentMethod();
         }
-        void CompenteMethod()
+        void CompetentMethod()
         {
             if (WordsActive)
             {
                 lblCompletedWords.Text = compWrds + userAllPoints.WordLevelCompetentCompletedCount;
                 lblPointsValue.Text = userAllPoints.WordLevelCompetentPoints.ToString();
             }
-            else if (SynonsActive)
+            else if (SynonymsActive)
             {
                 lblCompletedWords.Text = compWrds + userAllPoints.SynonymsLevelCompetentCompletedCount;
                 lblPointsValue.Text = userAllPoints.SynonymsLevelCompetentPoints.ToString();
@@ -132,7 +132,7 @@ namespace ME.APP
                 lblCompletedWords.Text = compWrds + userAllPoints.WordLevelNoviceCompletedCount;
                 lblPointsValue.Text = userAllPoints.WordLevelNovicePoints.ToString();
             }
-            else if (SynonsActive)
+            else if (SynonymsActive)
             {
                 lblCompletedWords.Text = compWrds + userAllPoints.SynonymsLevelNoviceCompletedCount;
                 lblPointsValue.Text = userAllPoints.SynonymsLevelNovicePoints.ToString();
@@ -152,7 +152,7 @@ namespace ME.APP
         {
             // The new flag is set before the try block, but the other flags are cleared only at
             // its end. If a step in between throws, two flags stay true and WordsActive or
-            // SynonsActive takes precedence.
+            // SynonymsActive takes precedence.
             AntonymsActive = true;
             try
             {
@@ -179,7 +179,7 @@ namespace ME.APP
                 imgOpenWordDisplay.Source = ImageSource.FromFile("plus");
                 imgOpenSynonymsDisplay.Source = ImageSource.FromFile("plus");
                 WordsActive = false;
-                SynonsActive = false;
+                SynonymsActive = false;
                 // Switching sections always resets the level tabs to NOVICE.
                 NoviceMethod();
             }
@@ -191,7 +191,7 @@ namespace ME.APP
         }
         void SynonymLayoutTap_Tapped(object sender, EventArgs e)
         {
-            SynonsActive = true;
+            SynonymsActive = true;
             try
             {
                 // The same move as in the antonym handler: detach the shared detail view from the
@@ -250,7 +250,7 @@ namespace ME.APP
                 imgOpenWordDisplay.Source = ImageSource.FromFile("minus");
                 imgOpenSynonymsDisplay.Source = ImageSource.FromFile("plus");
                 imgOpenAntonymsDisplay.Source = ImageSource.FromFile("plus");
-                SynonsActive = false;
+                SynonymsActive = false;
                 AntonymsActive = false;
                 NoviceMethod();
             }

@@ -30,7 +30,7 @@ namespace ME
         public ObservableCollection<Position> Positions { get; } = new ObservableCollection<Position>();
         private string email = Application.Current.Properties["Email"] as string;
         private double offerPrice;
-        private double actuvalPrice = 5.99;
+        private double actualPrice = 5.99;
         private double currencyRate = 1;
 
         private WordsModel wrdMdl;
@@ -165,16 +165,16 @@ namespace ME
 
                 if (!IsSubscribed)
                 {
-                    using (var g = new HttpClient())
+                    using (var client = new HttpClient())
                     {
                         try
                         {
-                            g.BaseAddress = new Uri("http://api.timezonedb.com/v2/get-time-zone");
-                            var HomeRequestUrl = "?key=YOUR_TIMEZONEDB_API_KEY&format=json&by=zone&zone=Asia/Kolkata";
-                            var response = g.GetAsync(HomeRequestUrl).Result;
-                            var resp = response.Content.ReadAsStringAsync().Result;
-                            CustomisedDate locationObj = JsonConvert.DeserializeObject<CustomisedDate>(resp);
-                            todayDate = Convert.ToDateTime(locationObj.formatted);
+                            client.BaseAddress = new Uri("http://api.timezonedb.com/v2/get-time-zone");
+                            var requestUri = "?key=YOUR_TIMEZONEDB_API_KEY&format=json&by=zone&zone=Asia/Kolkata";
+                            var response = client.GetAsync(requestUri).Result;
+                            var responseJson = response.Content.ReadAsStringAsync().Result;
+                            CustomisedDate serverTime = JsonConvert.DeserializeObject<CustomisedDate>(responseJson);
+                            todayDate = Convert.ToDateTime(serverTime.formatted);
                         }
                         catch (Exception e)
                         {
@@ -238,23 +238,23 @@ namespace ME
                     var response = await Task.Run(() => UserSubscriptionDetails.GetUserSubscriptionDetails(Email, Token));
                     if (response != null)
                     {
-                        UserSubscriptionModel resultJson = JsonConvert.DeserializeObject<UserSubscriptionModel>(response);
-                        if (string.IsNullOrEmpty(resultJson.Message))
+                        UserSubscriptionModel subscription = JsonConvert.DeserializeObject<UserSubscriptionModel>(response);
+                        if (string.IsNullOrEmpty(subscription.Message))
                         {
-                            if (resultJson.EndDate < todayDate.Date)
+                            if (subscription.EndDate < todayDate.Date)
                             {
                                 StartGame = false;
                             }
                             else
                             {
                                 StartGame = true;
-                                Application.Current.Properties["MEPaymentID"] = resultJson.PaymentID;
-                                if (!string.IsNullOrEmpty(resultJson.PaymentID))
+                                Application.Current.Properties["MEPaymentID"] = subscription.PaymentID;
+                                if (!string.IsNullOrEmpty(subscription.PaymentID))
                                 {
                                     Application.Current.Properties["IsPaymentCompleted"] = "true";
                                     btnSubscribe.IsVisible = false;
                                 }
-                                Application.Current.Properties["SubscriptionExpiry"] = resultJson.EndDate.ToString();
+                                Application.Current.Properties["SubscriptionExpiry"] = subscription.EndDate.ToString();
                             }
                         }
 
@@ -286,7 +286,7 @@ namespace ME
                     try
                     {
                         var connected = await billing.ConnectAsync();
-                        if (connected == false)
+                        if (!connected)
                         {
                             await Application.Current.MainPage.DisplayAlert("", "Sorry! we are unable to connect your google account", "Ok");
                         }
@@ -362,7 +362,7 @@ namespace ME
         {
             try
             {
-                UserSubscriptionPayment resultJson = new UserSubscriptionPayment();
+                UserSubscriptionPayment payment = new UserSubscriptionPayment();
                 Application.Current.Properties["IsPaymentCompleted"] = "true";
                 var Email = Application.Current.Properties["Email"] as string;
                 Application.Current.Properties["SubscriptionExpiry"] = todayDate.AddYears(100).ToString();
@@ -372,10 +372,10 @@ namespace ME
                 var response = await Task.Run(() => UserSubscriptionPaymentBAL.InsertUserSubscriptionDetails(Email, "india"));
                 if (response != null)
                 {
-                    resultJson = JsonConvert.DeserializeObject<UserSubscriptionPayment>(response);
+                    payment = JsonConvert.DeserializeObject<UserSubscriptionPayment>(response);
                 }
 
-                var response1 = await Task.Run(() => UserSubscriptionPaymentBAL.UpdateUserSubscriptionDetails(Convert.ToInt32(resultJson.UserPurchaseID), true, purchaseID));
+                var response1 = await Task.Run(() => UserSubscriptionPaymentBAL.UpdateUserSubscriptionDetails(payment.UserPurchaseID, true, purchaseID));
                 if (response1 != null)
                 {
                     if (response1.Contains("Successfully"))
@@ -473,20 +473,17 @@ namespace ME
             try
             {
                 var locator = CrossGeolocator.Current;
-                var location = CrossGeolocator.Current;
                 bool haveLocationPermission = await Utils.CheckPermissions(Plugin.Permissions.Abstractions.Permission.Location);
                 if (!haveLocationPermission)
                     return "";
                 if (locator.IsGeolocationEnabled)
                 {
-                    Position position = await locator.GetLastKnownLocationAsync();
-                    savedPosition = position;
+                    savedPosition = await locator.GetLastKnownLocationAsync();
                     if (savedPosition == null)
                     {
                         locator.DesiredAccuracy = 50;
 
-                        position = await location.GetPositionAsync(TimeSpan.FromSeconds(5));
-                        savedPosition = position;
+                        savedPosition = await locator.GetPositionAsync(TimeSpan.FromSeconds(5));
                     }
                     var addresses = await locator.GetAddressesForPositionAsync(savedPosition, "YOUR_MAP_API_KEY");
                     if (addresses == null || addresses.Count() == 0)
@@ -495,8 +492,8 @@ namespace ME
                     }
                     if (addresses != null)
                     {
-                        var Address = addresses.FirstOrDefault();
-                        Country = Address.CountryCode.Contains("IN") ? "IN" : "USA";
+                        var address = addresses.FirstOrDefault();
+                        Country = address.CountryCode.Contains("IN") ? "IN" : "USA";
                     }
                 }
                 else

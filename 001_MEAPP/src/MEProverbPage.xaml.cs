@@ -104,7 +104,7 @@ namespace ME.APP
 
                     // The proverb is fetched on a worker thread so the UI thread is not blocked
                     // while waiting for the server.
-                    string response = await Task.Run(() => ProvabsBAL.GetRandomProverb(""));
+                    string response = await Task.Run(() => ProverbsBAL.GetRandomProverb(""));
 
                     if (response != null)
                     {

@@ -18,10 +18,10 @@ namespace ME.BusinessAccessLayer
                 new KeyValuePair<string, string>("username",userName),
                 new KeyValuePair<string, string>("password",password)
             };
-            var postResponceResult = await ServiceAgent.ExecutePostService(serviceUrl, list);
-            if (!postResponceResult.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
+            var result = await ServiceAgent.ExecutePostService(serviceUrl, list);
+            if (!result.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
             {
-                return postResponceResult;
+                return result;
             }
             return null;
         }

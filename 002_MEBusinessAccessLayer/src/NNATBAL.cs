@@ -10,10 +10,10 @@ namespace ME.BusinessAccessLayer
         public static async Task<string> GetPracticePapers()
         {
             string requestUrl = "api/NNATPractice/GetNNATPracticeList";
-            string strRespone = await ServiceAgent.ExecuteGetService(string.Empty, requestUrl);
-            if (!strRespone.Equals(string.Empty, StringComparison.OrdinalIgnoreCase))
+            string result = await ServiceAgent.ExecuteGetService(string.Empty, requestUrl);
+            if (!result.Equals(string.Empty, StringComparison.OrdinalIgnoreCase))
             {
-                return strRespone;
+                return result;
             }
             return null;
         }
@@ -22,10 +22,10 @@ namespace ME.BusinessAccessLayer
         public static async Task<string> GetQuestions(int ID)
         {
             string requestUrl = string.Format("api/NNATPractice/GetNNATPracticeListQuestionByID?id={0}", ID);
-            string strRespone = await ServiceAgent.ExecuteGetService(string.Empty, requestUrl);
-            if (!strRespone.Equals(string.Empty, StringComparison.OrdinalIgnoreCase))
+            string result = await ServiceAgent.ExecuteGetService(string.Empty, requestUrl);
+            if (!result.Equals(string.Empty, StringComparison.OrdinalIgnoreCase))
             {
-                return strRespone;
+                return result;
             }
             return null;
         }

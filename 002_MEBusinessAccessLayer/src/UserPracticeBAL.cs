@@ -18,10 +18,10 @@ namespace ME.BusinessAccessLayer
                 new KeyValuePair<string, string>("isCompleted", isCompleted),
                 new KeyValuePair<string, string>("email", email)
             };
-            string strRespone = await ServiceAgent.ExecutePostService(requestUrl, keyValue);
-            if (!strRespone.Equals(string.Empty, System.StringComparison.OrdinalIgnoreCase))
+            string result = await ServiceAgent.ExecutePostService(requestUrl, keyValue);
+            if (!result.Equals(string.Empty, System.StringComparison.OrdinalIgnoreCase))
             {
-                return strRespone;
+                return result;
             }
             return null;
         }

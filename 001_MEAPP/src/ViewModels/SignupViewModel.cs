@@ -18,7 +18,7 @@ namespace ME.APP.ViewModels
     /// </summary>
     class SignupViewModel : System.ComponentModel.INotifyPropertyChanged
     {
-        Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+        Regex emailRegex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
         /// <summary>
         /// Needs at least one upper-case letter, one lower-case letter, one digit and one of
         /// #?!@$%^&amp;*-, with 6 or more characters in all. "Abc1!x" passes; "abc1!x" fails
@@ -166,19 +166,19 @@ namespace ME.APP.ViewModels
 
                                 if (!string.IsNullOrEmpty(jsonResult))
                                 {
-                                    LoginJsonResultModel result_P = JsonConvert.DeserializeObject<LoginJsonResultModel>(jsonResult);
+                                    LoginJsonResultModel tokenResult = JsonConvert.DeserializeObject<LoginJsonResultModel>(jsonResult);
 
-                                    if (string.IsNullOrEmpty(result_P.error) && string.IsNullOrEmpty(result_P.error_description))
+                                    if (string.IsNullOrEmpty(tokenResult.error) && string.IsNullOrEmpty(tokenResult.error_description))
                                     {
                                         Message = "";
                                         GlobalConstants.Variable_Email = Email;
-                                        GlobalConstants.Variable_Token = result_P.access_token;
+                                        GlobalConstants.Variable_Token = tokenResult.access_token;
 
                                         // These keys are read by later screens. The profile screen
                                         // reads "Token" when it saves changes.
                                         Application.Current.Properties["Email"] = Email;
-                                        Application.Current.Properties["TokenExpiryDate"] = result_P.expireDate;
-                                        Application.Current.Properties["Token"] = result_P.access_token;
+                                        Application.Current.Properties["TokenExpiryDate"] = tokenResult.expireDate;
+                                        Application.Current.Properties["Token"] = tokenResult.access_token;
 
                                         // Seeds Points only when it is absent, so a count already
                                         // on the device is kept. Add would throw on an existing
@@ -197,8 +197,8 @@ namespace ME.APP.ViewModels
                                     }
                                     else
                                     {
-                                        Message = result_P.error_description;
-                                        await Application.Current.MainPage.DisplayAlert("", result_P.error_description, "Ok");
+                                        Message = tokenResult.error_description;
+                                        await Application.Current.MainPage.DisplayAlert("", tokenResult.error_description, "Ok");
                                     }
                                     // Runs after both the success path and the error path. On the
                                     // error path this is where the loading popup closes, after the
@@ -269,7 +269,7 @@ namespace ME.APP.ViewModels
         {
             errorMessage = string.Empty;
 
-            Match match_Email = regex.Match(email);
+            Match match_Email = emailRegex.Match(email);
             Match match_Password = passwordRegex.Match(password);
 
             if (string.IsNullOrEmpty(email))
@@ -297,7 +297,7 @@ namespace ME.APP.ViewModels
                 errorMessage += "Password and Confirm password must be same";
             }
             
-            return (errorMessage == "") ? true : false;
+            return errorMessage == "";
         }
     }
 }

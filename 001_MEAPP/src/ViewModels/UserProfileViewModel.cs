@@ -174,7 +174,7 @@ namespace ME.APP.ViewModels
         private async Task ProcessUpdateProfile()
         {
             IsBusy = true;
-            if (CanLogin())
+            if (CanUpdateProfile())
             {
                 try
                 {
@@ -227,7 +227,7 @@ namespace ME.APP.ViewModels
         /// errorMessage is cleared first so the += does not append to text from an earlier attempt.
         /// An empty message means the input is valid.
         /// </summary>
-        private bool CanLogin()
+        private bool CanUpdateProfile()
         {
             errorMessage = string.Empty;
 
@@ -240,7 +240,7 @@ namespace ME.APP.ViewModels
                 errorMessage += "Please enter any field to update";
             }
 
-            return (errorMessage == "") ? true : false;
+            return errorMessage == "";
         }
     }
 }

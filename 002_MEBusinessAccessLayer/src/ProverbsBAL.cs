@@ -1,18 +1,18 @@
 using System.Threading.Tasks;
 
-// Service object for the Provabs API.
+// Service object for the Proverbs API.
 namespace ME.BusinessAccessLayer
 {
-    public class ProvabsBAL
+    public class ProverbsBAL
     {
         // Get a random proverb
         public static async Task<string> GetRandomProverb(string token)
         {
             string requestUrl = "api/MEProverbs/GetRandomProverb";
-            string strRespone = await ServiceAgent.ExecuteGetService(token, requestUrl);
-            if (!strRespone.Equals(string.Empty, System.StringComparison.OrdinalIgnoreCase))
+            string result = await ServiceAgent.ExecuteGetService(token, requestUrl);
+            if (!result.Equals(string.Empty, System.StringComparison.OrdinalIgnoreCase))
             {
-                return strRespone;
+                return result;
             }
             return null;
         }
